@@ -21,6 +21,17 @@ namespace UnityEngine
             return aCondition();
         }
 
+        /// <summary>Starts the game as the engine does: the [RuntimeInitializeOnLoadMethod] methods of the game's assemblies, those before the scene loads first.</summary>
+        public static void Start(params Assembly[] aGameAssemblies)
+        {
+            var methods = aGameAssemblies.SelectMany(a => a.GetTypes())
+                .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                .Select(m => new { Method = m, Attribute = m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() })
+                .Where(m => m.Attribute != null)
+                .OrderByDescending(m => m.Attribute.loadType == RuntimeInitializeLoadType.BeforeSceneLoad).ToList();
+            foreach (var entry in methods) entry.Method.Invoke(null, null);
+        }
+
         /// <summary>Destroys every object of the game, forgets the registered assets and restarts the clock.</summary>
         public static void Reset()
         {
@@ -286,5 +297,19 @@ namespace UnityEngine
                 if (behaviour.enabled) Send(behaviour, aMessage, aArgs);
             }
         }
+    }
+}
+
+namespace UnityEngine
+{
+    public enum RuntimeInitializeLoadType { AfterSceneLoad = 0, BeforeSceneLoad = 1 }
+
+    /// <summary>A static method the engine calls when the game starts.</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
+    {
+        public RuntimeInitializeOnLoadMethodAttribute() : this(RuntimeInitializeLoadType.AfterSceneLoad) { }
+        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType aLoadType) { loadType = aLoadType; }
+        public RuntimeInitializeLoadType loadType { get; private set; }
     }
 }
