@@ -13,15 +13,7 @@ namespace UnityEngine
         void LogException(Exception aException, Object aContext);
     }
 
-    public interface ILogger : ILogHandler
-    {
-        ILogHandler logHandler { get; set; }
-        bool logEnabled { get; set; }
-        LogType filterLogType { get; set; }
-        bool IsLogTypeAllowed(LogType aLogType);
-    }
-
-    public class Logger : ILogger
+    public class Logger : ILogHandler
     {
         public Logger(ILogHandler aLogHandler)
         {
@@ -76,10 +68,10 @@ namespace UnityEngine
     {
         static readonly Logger s_Logger = new Logger(new DebugLogHandler());
 
-        public static ILogger unityLogger { get { return s_Logger; } }
+        public static Logger unityLogger { get { return s_Logger; } }
 
         [Obsolete("Debug.logger is obsolete. Please use Debug.unityLogger instead")]
-        public static ILogger logger { get { return s_Logger; } }
+        public static Logger logger { get { return s_Logger; } }
 
         public static void Log(object aMessage) { s_Logger.Log(LogType.Log, aMessage); }
         public static void Log(object aMessage, Object aContext) { s_Logger.LogFormat(LogType.Log, aContext, "{0}", aMessage); }

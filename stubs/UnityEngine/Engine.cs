@@ -14,6 +14,11 @@ namespace UnityEngine
         /// <summary>Runs one frame: Start, Update, coroutines, LateUpdate, OnGUI, then the frame's destroys.</summary>
         public static void RunFrame(float aSeconds = 1f / 60f) { Engine.RunFrame(aSeconds); }
 
+        public static void RunFrames(int aCount, float aSeconds = 1f / 60f)
+        {
+            for (int i = 0; i < aCount; i++) Engine.RunFrame(aSeconds);
+        }
+
         /// <summary>Runs frames until the condition holds; false when it still fails after aMaxFrames.</summary>
         public static bool RunUntil(Func<bool> aCondition, int aMaxFrames = 10000, float aSeconds = 1f / 60f)
         {
@@ -32,6 +37,12 @@ namespace UnityEngine
             foreach (var entry in methods) entry.Method.Invoke(null, null);
         }
 
+        /// <summary>What the last frame's OnGUI passes showed: "Label: text" and "Button: text".</summary>
+        public static IList<string> ShownGUI { get { return GUI.s_Shown.ToArray(); } }
+
+        /// <summary>Clicks the button of that text in the next OnGUI pass.</summary>
+        public static void ClickButton(string aText) { GUI.s_Clicks.Add(aText); }
+
         /// <summary>Destroys every object of the game, forgets the registered assets and restarts the clock.</summary>
         public static void Reset()
         {
@@ -40,6 +51,8 @@ namespace UnityEngine
             Engine.s_Coroutines.Clear();
             Engine.s_PendingDestroys.Clear();
             Resources.s_Assets.Clear();
+            GUI.s_Shown.Clear();
+            GUI.s_Clicks.Clear();
             Time.Reset();
         }
     }
@@ -279,6 +292,7 @@ namespace UnityEngine
             foreach (Behaviour behaviour in behaviours) if (behaviour.m_Started && behaviour.isActiveAndEnabled) Send(behaviour, "Update");
             foreach (Coroutine coroutine in s_Coroutines.ToList()) if (!coroutine.m_Done && coroutine.IsReady()) coroutine.Step();
             foreach (Behaviour behaviour in behaviours) if (behaviour.m_Started && behaviour.isActiveAndEnabled) Send(behaviour, "LateUpdate");
+            GUI.BeginFrame();
             foreach (Behaviour behaviour in behaviours) if (behaviour.m_Started && behaviour.isActiveAndEnabled && HasMessage(behaviour, "OnGUI")) GUI.RunOnGUI(() => Send(behaviour, "OnGUI"));
             foreach (Coroutine coroutine in s_Coroutines.ToList()) if (!coroutine.m_Done && coroutine.Current is WaitForEndOfFrame) coroutine.Step();
             foreach (KeyValuePair<Object, float> pending in s_PendingDestroys.ToList())
