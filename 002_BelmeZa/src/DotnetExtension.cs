@@ -9,6 +9,15 @@ namespace BelmeZa.Extension.Dotnet
         {
             return aType.Assembly;
         }
+
+        /// <summary>
+        /// The attribute of type T on an enum value's declaration, or null.
+        /// </summary>
+        public static T GetAttributeExt<T>(this Enum aValue) where T : Attribute
+        {
+            FieldInfo field = aValue.GetType().GetField(aValue.ToString());
+            return field == null ? null : field.GetCustomAttribute<T>(false);
+        }
     }
 }
 

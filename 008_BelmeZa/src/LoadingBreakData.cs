@@ -1,7 +1,6 @@
 using System;
 using BelmeZa.CommonInterface.ScreenService;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace BelmeZa
 {

@@ -53,6 +53,7 @@ namespace UnityEngine
             Resources.s_Assets.Clear();
             GUI.s_Shown.Clear();
             GUI.s_Clicks.Clear();
+            SceneManagement.SceneManager.Reset();
             Time.Reset();
         }
     }
@@ -208,7 +209,7 @@ namespace UnityEngine
             if (source == null)
             {
                 Object copy = (Object)Activator.CreateInstance(aOriginal.GetType(), true);
-                Serialization.CopyFields(aOriginal, copy, new Dictionary<Object, Object>());
+                CopySerialized(aOriginal, copy, new Dictionary<Object, Object>());
                 copy.name = aOriginal.name + "(Clone)";
                 return copy;
             }
@@ -217,13 +218,23 @@ namespace UnityEngine
             clone.name = source.name + "(Clone)";
             foreach (KeyValuePair<Object, Object> pair in map.ToList())
             {
-                if (!(pair.Key is Transform) && !(pair.Key is GameObject)) Serialization.CopyFields(pair.Key, pair.Value, map);
+                if (!(pair.Key is Transform) && !(pair.Key is GameObject)) CopySerialized(pair.Key, pair.Value, map);
             }
             if (aParent != null) clone.transform.SetParent(aParent, !aPosition.HasValue);
             if (aPosition.HasValue) clone.transform.position = aPosition.Value;
             if (aRotation.HasValue) clone.transform.rotation = aRotation.Value;
             if (clone.IsLive) PropagateActive(clone, true);
             return aOriginal is GameObject ? (Object)clone : map[aOriginal];
+        }
+
+        /// <summary>The engine serializes the original and deserializes the copy, with the callbacks of both.</summary>
+        static void CopySerialized(Object aOriginal, Object aCopy, Dictionary<Object, Object> aMap)
+        {
+            ISerializationCallbackReceiver original = aOriginal as ISerializationCallbackReceiver;
+            if (original != null) original.OnBeforeSerialize();
+            Serialization.CopyFields(aOriginal, aCopy, aMap);
+            ISerializationCallbackReceiver copy = aCopy as ISerializationCallbackReceiver;
+            if (copy != null) copy.OnAfterDeserialize();
         }
 
         static GameObject CloneHierarchy(GameObject aSource, Dictionary<Object, Object> aMap)
@@ -280,6 +291,7 @@ namespace UnityEngine
         internal static void RunFrame(float aSeconds)
         {
             Time.Advance(aSeconds);
+            SceneManagement.SceneManager.FinishLoads();
             List<Behaviour> behaviours = s_GameObjects.Where(go => go.IsLive).SelectMany(go => go.m_Components).OfType<Behaviour>().ToList();
             foreach (Behaviour behaviour in behaviours)
             {

@@ -155,3 +155,11 @@ namespace UnityEngine
         public static void print(object aMessage) { Debug.Log(aMessage); }
     }
 }
+
+namespace UnityEngine
+{
+    public class Camera : Behaviour
+    {
+        public float depth { get; set; }
+    }
+}
