@@ -13,6 +13,8 @@ public abstract class EngineTest : IDisposable
     {
         EngineHost.Reset();
         LogCapture.Entries.Clear();
+        Application.version = "1.0.0.0";
+        Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString());
     }
 
     /// <summary>The engine log's messages since the test began, as "Type: message".</summary>
@@ -21,6 +23,7 @@ public abstract class EngineTest : IDisposable
     public virtual void Dispose()
     {
         EngineHost.Reset();
+        if (System.IO.Directory.Exists(Application.persistentDataPath)) System.IO.Directory.Delete(Application.persistentDataPath, true);
     }
 }
 

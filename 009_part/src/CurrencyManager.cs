@@ -209,7 +209,7 @@ public class CurrencyManager : MonoSingleton<CurrencyManager>, ISavable
         }
         // Unlike the other currency changes, juice changes do not save straight away; they wait
         // for the periodic save.
-        m_JuiceAdded(l_JuiceGain);
+        m_JuiceAdded.Invoke(l_JuiceGain);
 
         return l_JuiceGain;
     }
@@ -255,7 +255,7 @@ public class CurrencyManager : MonoSingleton<CurrencyManager>, ISavable
 
 
 
-        m_PrestigeCurrencyChanged();
+        m_PrestigeCurrencyChanged.Invoke();
         Save();
 
         return l_PrestigeGain;
@@ -273,7 +273,7 @@ public class CurrencyManager : MonoSingleton<CurrencyManager>, ISavable
 
         m_PrestigePoint -= aToRemove;
 
-        m_PrestigeCurrencyChanged();
+        m_PrestigeCurrencyChanged.Invoke();
         Save();
     }
 
@@ -302,7 +302,7 @@ public class CurrencyManager : MonoSingleton<CurrencyManager>, ISavable
         }
 
         l_HardCurrencyGain.m_AmountAfter = HardCurrency;
-        m_HardCurrencyChanged();
+        m_HardCurrencyChanged.Invoke();
         Save();
 
         return l_HardCurrencyGain;
@@ -332,7 +332,7 @@ public class CurrencyManager : MonoSingleton<CurrencyManager>, ISavable
             AnalyticsManager.Instance.TotalHardCurrencyEarnedSpent += aToRemove;
         }
 
-        m_HardCurrencyChanged();
+        m_HardCurrencyChanged.Invoke();
         Save();
     }
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using BelmeZa;
-using BelmeZa.AudioManager;
 using System;
 
 public class HardCurrencyObjectiveFeedback

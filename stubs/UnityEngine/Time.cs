@@ -42,6 +42,9 @@ namespace UnityEngine
     {
         public static bool isPlaying { get { return true; } }
         public static bool isEditor { get { return false; } }
+        /// <summary>The version of the built application; a host may set it.</summary>
+        public static string version { get; set; } = "1.0.0.0";
+
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 
         /// <summary>Where the game keeps its saved files; a host may point it elsewhere.</summary>
