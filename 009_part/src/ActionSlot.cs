@@ -1,9 +1,5 @@
-using DG.Tweening;
 using UnityEngine;
-using BelmeZa.EnumMapper;
 using BelmeZa;
-using BelmeZa.AudioManager;
-using Snowstorm.Common;
 
 class ActionSlot
 {

@@ -538,7 +538,7 @@ public class ObjectiveCompleteScreen : UIScreen
 		// setup a tip
 		UpgradableConfig uConfig = MonoSingleton<UpgradeManager>.Instance.GetUpgradeConfig(nextMonster);
 		// The tip names the planet where the monster unlocks, found from its unlock level.
-		int planet = MonoSingleton<LevelManager>.Instance.GetPlanetNumber(uConfig.UnlockLevel);
+		int planet = MonoSingleton<LevelManager>.Instance.ToPlanetNumber(uConfig.UnlockLevel);
 
 		ActionSlot slot = GetActionSlot(aSlot);
 		slot.m_NextActionTitleLabel.text = MonoSingleton<LocManager>.Instance.GetString(LocData.SECTION_POPUP, "POPUP_OBJECTIVE_NEXT_UNLOCKABLE_MONSTER", planet.ToString());

@@ -63,7 +63,8 @@ public static class ApplicationConfig
     public enum ManagerId
     {
         CurrencyManager,
-        EndlessDataManager
+        EndlessDataManager,
+        PlayerProfile
     }
 }
 

@@ -79,26 +79,28 @@ namespace UnityEngine
             return aType.IsDefined(typeof(SerializableAttribute), false);
         }
 
-        /// <summary>Serializable class and list fields that are null get a new, empty value, as after the engine deserializes.</summary>
+        /// <summary>Serializable class and list fields that are null get a new, empty value, as after the engine deserializes, down the data.</summary>
         internal static void FillDefaults(object aTarget, int aDepth = 0)
         {
             if (aDepth > 7) return;
             foreach (FieldInfo field in SerializedFields(aTarget.GetType()))
             {
                 Type type = field.FieldType;
-                if (type.IsValueType || type == typeof(string) || typeof(Object).IsAssignableFrom(type)) continue;
+                if (type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(Object).IsAssignableFrom(type)) continue;
                 object value = field.GetValue(aTarget);
                 if (value == null)
                 {
                     if (type.IsArray) value = Array.CreateInstance(type.GetElementType(), 0);
                     else if (IsList(type)) value = Activator.CreateInstance(type);
-                    else if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
-                    {
-                        value = Activator.CreateInstance(type, true);
-                        FillDefaults(value, aDepth + 1);
-                    }
+                    else if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null) value = Activator.CreateInstance(type, true);
+                    else continue;
                     field.SetValue(aTarget, value);
                 }
+                if (value is IList)
+                {
+                    foreach (object item in (IList)value) if (item != null && !item.GetType().IsPrimitive && !(item is string) && !(item is Object)) FillDefaults(item, aDepth + 1);
+                }
+                else if (!type.IsValueType) FillDefaults(value, aDepth + 1);
             }
         }
 

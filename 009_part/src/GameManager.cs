@@ -1,0 +1,120 @@
+using System.Collections;
+using System.Collections.Generic;
+using BelmeZa;
+using UnityEngine;
+
+/// <summary>
+/// A manager the game manager drives.
+/// </summary>
+public interface IManager
+{
+    bool Initialized { get; }
+    void InitManager();
+    void UpdateManager(float aDeltaTime);
+    void CleanupBeforeSceneClosure();
+}
+
+public enum EHudState
+{
+    Hidden
+}
+
+/// <summary>
+/// The game: its screens, and the pause asked for by each key.
+/// </summary>
+public class GameManager : MonoSingleton<GameManager>
+{
+    public GameUI m_GameUI;
+    public UpgradeScreen m_UpgradeScreen;
+
+    readonly HashSet<string> m_PauseKeys = new HashSet<string>();
+
+    public bool IsPaused
+    {
+        get { return m_PauseKeys.Count > 0; }
+    }
+
+    /// <summary>
+    /// The game's managers stand still while any key keeps it paused; the engine's time and the
+    /// screens go on.
+    /// </summary>
+    public void Paused(bool aPause, string aKey)
+    {
+        if (aPause)
+        {
+            m_PauseKeys.Add(aKey);
+        }
+        else
+        {
+            m_PauseKeys.Remove(aKey);
+        }
+    }
+}
+
+/// <summary>
+/// The in-game screen: the HUD and the fairy's.
+/// </summary>
+public class GameUI : UIScreen
+{
+    public FairyHud m_FairyHud;
+    public GameObject m_Hud;
+
+    public IEnumerator SetHud(EHudState aState)
+    {
+        if (m_Hud != null)
+        {
+            m_Hud.SetActive(aState != EHudState.Hidden);
+        }
+        yield break;
+    }
+}
+
+public class FairyHud : UnityBehaviour
+{
+    public GameObject m_PowerupFeedback;
+
+    public void ShowPowerupFeedback()
+    {
+        m_PowerupFeedback.SetActive(true);
+    }
+
+    public void HidePowerupFeedback()
+    {
+        m_PowerupFeedback.SetActive(false);
+    }
+}
+
+/// <summary>
+/// The upgrade panel, open on one section.
+/// </summary>
+public class UpgradeScreen : UIScreen
+{
+    public enum UpgradeSection
+    {
+        None,
+        Monster,
+        PowerUps,
+        Shop
+    }
+
+    public bool IsPanelOpen { get; private set; }
+    public UpgradeSection CurrentSection { get; private set; }
+    public Animator m_Animator;
+
+    public void SetPanelOpenState(bool aOpen, UpgradeSection aSection, int aIndex, bool aAnimate, bool aPlaySound)
+    {
+        IsPanelOpen = aOpen;
+        CurrentSection = aSection;
+    }
+
+    /// <summary>
+    /// Plays the panel's out animation.
+    /// </summary>
+    public void Out()
+    {
+        if (m_Animator != null)
+        {
+            m_Animator.Play("Out");
+        }
+    }
+}

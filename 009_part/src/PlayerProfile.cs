@@ -1,0 +1,99 @@
+using System;
+using System.IO;
+using BelmeZa;
+
+/// <summary>
+/// The player's settings, saved.
+/// </summary>
+public class PlayerProfile : MonoSingleton<PlayerProfile>, ISavable
+{
+    public enum MobQuality
+    {
+        NOONE,
+        LOW,
+        HIGH
+    }
+
+    const int SAVE_VERSION = 0;
+
+    MobQuality m_Quality = MobQuality.HIGH;
+    string m_Language = LocData.LANG_EN;
+
+    /// <summary>
+    /// Raised when the quality changes, with whether it is now high.
+    /// </summary>
+    public event Action<bool> QualityChangedEvent;
+
+    public MobQuality Quality
+    {
+        get { return m_Quality; }
+        set
+        {
+            m_Quality = value;
+            SaveManager.Instance.Save(this);
+            if (QualityChangedEvent != null)
+            {
+                QualityChangedEvent(m_Quality == MobQuality.HIGH);
+            }
+        }
+    }
+
+    public string Language
+    {
+        get { return m_Language; }
+    }
+
+    protected override void Init()
+    {
+        SaveManager.Instance.Register(this, ApplicationConfig.ManagerId.PlayerProfile.ToString(), this);
+        if (!SaveManager.Instance.Load(this))
+        {
+            SaveManager.Instance.Reset(this);
+        }
+    }
+
+    protected override void OnDestroy()
+    {
+        if (SaveManager.IsInstantiated)
+        {
+            SaveManager.Instance.Unregister(this);
+        }
+        base.OnDestroy();
+    }
+
+    public void OnSaveToCloud(string a_GuidSave)
+    {
+    }
+
+    public string OnLoadToCloud()
+    {
+        return string.Empty;
+    }
+
+    public void OnSaveToFile(BinaryWriter a_BinWriter)
+    {
+        a_BinWriter.Write((int)m_Quality);
+        a_BinWriter.Write(m_Language);
+    }
+
+    public void OnLoadFromFile(BinaryReader a_BinReader, int a_Version)
+    {
+        m_Quality = (MobQuality)a_BinReader.ReadInt32();
+        m_Language = a_BinReader.ReadString();
+    }
+
+    public void OnResetData()
+    {
+        m_Quality = MobQuality.HIGH;
+        m_Language = LocData.LANG_EN;
+    }
+
+    public int GetSaveVersion()
+    {
+        return SAVE_VERSION;
+    }
+
+    public void CleanDataForAppVersionUpgrade(ApplicationVersion a_StartingVersion, ApplicationVersion a_TargetVersion)
+    {
+    }
+}
