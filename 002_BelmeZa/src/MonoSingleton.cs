@@ -13,8 +13,8 @@ namespace BelmeZa
     }
 
     /// <summary>
-    /// One component of type T in the game: Instance finds the awoken one or creates it on a game
-    /// object of its own; Init runs once, when the instance wakes.
+    /// One component of type T in the game: Instance gives the awoken one, or creates it on a game
+    /// object of its own that lives across level changes; Init runs once, when the instance wakes.
     /// </summary>
     public abstract class MonoSingleton<T> : UnityBehaviour where T : MonoSingleton<T>
     {
@@ -26,7 +26,9 @@ namespace BelmeZa
             {
                 if (m_Instance == null)
                 {
-                    new GameObject(typeof(T).Name).AddComponent<T>();
+                    GameObject gameObject = new GameObject(typeof(T).Name);
+                    DontDestroyOnLoad(gameObject);
+                    gameObject.AddComponent<T>();
                 }
                 return m_Instance;
             }

@@ -26,8 +26,70 @@ public class GameManager : MonoSingleton<GameManager>
 {
     public GameUI m_GameUI;
     public UpgradeScreen m_UpgradeScreen;
+    public bool m_IsMegaBoss;
+    public bool m_UseMainSelector;
 
     readonly HashSet<string> m_PauseKeys = new HashSet<string>();
+    List<IManager> m_Managers;
+
+    /// <summary>
+    /// True once every manager of the game is ready.
+    /// </summary>
+    public bool Initialized
+    {
+        get { return m_Managers != null && m_Managers.TrueForAll(m => m.Initialized); }
+    }
+
+    /// <summary>
+    /// Starts the managers of the game for the level just loaded.
+    /// </summary>
+    public void InitManager()
+    {
+        m_Managers = new List<IManager> { MonoSingleton<FXManager>.Instance };
+        foreach (IManager manager in m_Managers)
+        {
+            manager.InitManager();
+        }
+    }
+
+    void Update()
+    {
+        if (m_Managers != null && !IsPaused)
+        {
+            foreach (IManager manager in m_Managers)
+            {
+                manager.UpdateManager(Time.deltaTime);
+            }
+        }
+    }
+
+    public void CleanupBeforeSceneClosure()
+    {
+        if (m_Managers != null)
+        {
+            foreach (IManager manager in m_Managers)
+            {
+                manager.CleanupBeforeSceneClosure();
+            }
+        }
+    }
+
+    /// <summary>
+    /// Shows the level selector after the fade delay.
+    /// </summary>
+    public void OnNewSelector(float aFadeDelay)
+    {
+        MonoSingleton<ScreenManagerMobs>.Instance.ShowLevelSelector(aFadeDelay, false);
+    }
+
+    /// <summary>
+    /// From the planet seen from space to the game: the game camera and the game screen.
+    /// </summary>
+    public IEnumerator SwitchFromOuterSpaceToGame()
+    {
+        MonoSingleton<CameraManager>.Instance.SetGameView();
+        yield return MonoSingleton<ScreenManagerMobs>.Instance.ShowScreen(ScreenEnumMapper.Value[EScreen.GameUI], null, s => m_GameUI = s as GameUI);
+    }
 
     public bool IsPaused
     {

@@ -74,7 +74,7 @@ public class IAPAndroid : AbstractIAP
 		}
 		else
 		{
-			TransactionCompleted(false, string.Empty);
+			OnTransactionCompleted(false, string.Empty);
 		}		
 	}
 	
@@ -89,7 +89,7 @@ public class IAPAndroid : AbstractIAP
 		}
 		else
 		{
-			TransactionCompleted(false, string.Empty);
+			OnTransactionCompleted(false, string.Empty);
 		}		
 	}
 

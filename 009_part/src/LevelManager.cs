@@ -56,6 +56,11 @@ public class LevelManager : MonoSingleton<LevelManager>
         return m_Planets[(ToPlanetNumber(aFaceLevel) - 1) % m_Planets.Count];
     }
 
+    public LevelDefinition GetCurrentLevelDefinition
+    {
+        get { return GetPlanet(FaceLevel); }
+    }
+
     public string GetPlanetIconByFaceLevel(int aFaceLevel)
     {
         return GetPlanet(aFaceLevel).m_PlanetIcon;

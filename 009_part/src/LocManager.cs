@@ -48,7 +48,7 @@ public class LocManager : MonoSingleton<LocManager>
     public string GetString(string aSection, string aKey, params object[] aArgs)
     {
         string text;
-        if (!Strings(PlayerProfile.Instance.Language).TryGetValue(aSection + "/" + aKey, out text))
+        if (!Strings(PlayerProfile.Instance.Lang).TryGetValue(aSection + "/" + aKey, out text))
         {
             return aKey;
         }

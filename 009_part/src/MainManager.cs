@@ -1,9 +1,7 @@
 using UnityEngine;
 using BelmeZa;
-using LitJson;
 using System.Collections;
 using System.Collections.Generic;
-using com.garrarel.mobs.module.quest.template;
 using com.garrarel.mobs.module.shop.template;
 
 /// <summary>

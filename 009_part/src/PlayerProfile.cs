@@ -17,6 +17,8 @@ public class PlayerProfile : MonoSingleton<PlayerProfile>, ISavable
     const int SAVE_VERSION = 0;
 
     MobQuality m_Quality = MobQuality.HIGH;
+    bool m_MusicEnabled = true;
+    bool m_SFXEnabled = true;
     string m_Language = LocData.LANG_EN;
 
     /// <summary>
@@ -38,7 +40,32 @@ public class PlayerProfile : MonoSingleton<PlayerProfile>, ISavable
         }
     }
 
-    public string Language
+    /// <summary>
+    /// Setting it applies it to the audio, and saves it.
+    /// </summary>
+    public bool MusicEnabled
+    {
+        get { return m_MusicEnabled; }
+        set
+        {
+            m_MusicEnabled = value;
+            AudioController.EnableMusic(value);
+            SaveManager.Instance.Save(this);
+        }
+    }
+
+    public bool SFXEnabled
+    {
+        get { return m_SFXEnabled; }
+        set
+        {
+            m_SFXEnabled = value;
+            AudioController.EnableSound(value);
+            SaveManager.Instance.Save(this);
+        }
+    }
+
+    public string Lang
     {
         get { return m_Language; }
     }
@@ -74,18 +101,24 @@ public class PlayerProfile : MonoSingleton<PlayerProfile>, ISavable
     {
         a_BinWriter.Write((int)m_Quality);
         a_BinWriter.Write(m_Language);
+        a_BinWriter.Write(m_MusicEnabled);
+        a_BinWriter.Write(m_SFXEnabled);
     }
 
     public void OnLoadFromFile(BinaryReader a_BinReader, int a_Version)
     {
         m_Quality = (MobQuality)a_BinReader.ReadInt32();
         m_Language = a_BinReader.ReadString();
+        m_MusicEnabled = a_BinReader.ReadBoolean();
+        m_SFXEnabled = a_BinReader.ReadBoolean();
     }
 
     public void OnResetData()
     {
         m_Quality = MobQuality.HIGH;
         m_Language = LocData.LANG_EN;
+        m_MusicEnabled = true;
+        m_SFXEnabled = true;
     }
 
     public int GetSaveVersion()

@@ -139,4 +139,26 @@ public class SaveManager : MonoSingleton<SaveManager>
     {
         a_Savable.OnResetData();
     }
+
+    public void SaveAll()
+    {
+        foreach (ISavable l_Savable in new List<ISavable>(m_Savables.Keys))
+        {
+            Save(l_Savable);
+        }
+    }
+
+    /// <summary>
+    /// Loads every registered savable again; one with nothing saved is reset.
+    /// </summary>
+    public void LoadAll()
+    {
+        foreach (ISavable l_Savable in new List<ISavable>(m_Savables.Keys))
+        {
+            if (!Load(l_Savable))
+            {
+                Reset(l_Savable);
+            }
+        }
+    }
 }

@@ -9,6 +9,12 @@ public static class AudioController
     /// <summary>Host-facing: the audio ids played so far.</summary>
     public static IList<string> Played { get { return s_Played; } }
 
+    public static bool MusicEnabled { get; private set; } = true;
+    public static bool SoundEnabled { get; private set; } = true;
+
+    public static void EnableMusic(bool aEnable) { MusicEnabled = aEnable; }
+    public static void EnableSound(bool aEnable) { SoundEnabled = aEnable; }
+
     public static void Play(string aAudioId) { s_Played.Add(aAudioId); }
 
     public static void Play(string aAudioId, float aVolume, float aDelay, float aStartTime) { s_Played.Add(aAudioId); }

@@ -37,3 +37,8 @@ public abstract class UITweener : MonoBehaviour
 public class TweenScale : UITweener
 {
 }
+
+public class UISlider : UIWidget
+{
+    public float value { get; set; }
+}

@@ -37,6 +37,12 @@ namespace UnityEngine
             foreach (var entry in methods) entry.Method.Invoke(null, null);
         }
 
+        /// <summary>The application goes to the background (true) or comes back: OnApplicationPause on every live behaviour.</summary>
+        public static void SetApplicationPaused(bool aPaused) { Engine.Broadcast("OnApplicationPause", aPaused); }
+
+        /// <summary>The application quits: OnApplicationQuit on every live behaviour.</summary>
+        public static void Quit() { Engine.Broadcast("OnApplicationQuit"); }
+
         /// <summary>What the last frame's OnGUI passes showed: "Label: text" and "Button: text".</summary>
         public static IList<string> ShownGUI { get { return GUI.s_Shown.ToArray(); } }
 
