@@ -23,8 +23,13 @@ public class MainFlowTests : EngineTest
                 fade.m_Layer = "Transition";
             }
             else if (screen == EScreen.GameUI) prefab.AddComponent<GameUI>().m_Layer = "Game";
+            else if (screen == EScreen.MainScreen) prefab.AddComponent<MainScreen>().m_Layer = "MainMenu";
+            else if (screen == EScreen.MainSelector) prefab.AddComponent<MainLevelSelector>().m_Layer = "MainMenu";
             else prefab.AddComponent<UIScreen>().m_Layer = "MainMenu";
         }
+        GameObject language = new GameObject("LanguagePopup");
+        Resources.Register(ScreenManagerMobs.LANGUAGE_POPUP_PATH, language);
+        language.AddComponent<UIScreen>().m_Layer = "Popup";
     }
 
     static UIScreen Shown(EScreen aScreen) { return ScreenManager.Instance.GetScreen(ScreenEnumMapper.Value[aScreen]); }

@@ -20,6 +20,15 @@ namespace BelmeZa
     }
 
     /// <summary>
+    /// A coroutine with the value it ends with.
+    /// </summary>
+    public class Coroutine<T>
+    {
+        public Coroutine coroutine;
+        public T Value;
+    }
+
+    /// <summary>
     /// Marks a static method as a cheat of the cheat menu, under a section and a name.
     /// </summary>
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = false)]

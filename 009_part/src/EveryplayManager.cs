@@ -1,4 +1,3 @@
-using Snowstorm.Versioning.Unity;
 using UnityEngine;
 using System;
 using BelmeZa;

@@ -28,6 +28,7 @@ public class GameManager : MonoSingleton<GameManager>
     public UpgradeScreen m_UpgradeScreen;
     public bool m_IsMegaBoss;
     public bool m_UseMainSelector;
+    public bool m_IsDoingTransition;
 
     readonly HashSet<string> m_PauseKeys = new HashSet<string>();
     List<IManager> m_Managers;
@@ -72,6 +73,16 @@ public class GameManager : MonoSingleton<GameManager>
                 manager.CleanupBeforeSceneClosure();
             }
         }
+    }
+
+    /// <summary>
+    /// The player leaves the running game: its screen goes and the camera looks at the planets.
+    /// </summary>
+    public void OnQuitButton()
+    {
+        MonoSingleton<ScreenManagerMobs>.Instance.HideScreen(ScreenEnumMapper.Value[EScreen.GameUI]);
+        m_GameUI = null;
+        MonoSingleton<CameraManager>.Instance.SetToOuterSpace();
     }
 
     /// <summary>
@@ -120,6 +131,7 @@ public class GameUI : UIScreen
 {
     public FairyHud m_FairyHud;
     public GameObject m_Hud;
+    public bool m_BossDying;
 
     public IEnumerator SetHud(EHudState aState)
     {

@@ -11,6 +11,7 @@ public class SpawnManager : MonoSingleton<SpawnManager>
     public bool IsGrinding;
     public bool IsInMegaBossWave;
     public bool MegaBossBeaten;
+    public bool CanShowOptions = true;
 }
 
 /// <summary>

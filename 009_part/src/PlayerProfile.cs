@@ -19,6 +19,9 @@ public class PlayerProfile : MonoSingleton<PlayerProfile>, ISavable
     MobQuality m_Quality = MobQuality.HIGH;
     bool m_MusicEnabled = true;
     bool m_SFXEnabled = true;
+    bool m_EnableNotification = true;
+    bool m_CanActivateNotifications;
+    bool m_RecordAndShare;
     string m_Language = LocData.LANG_EN;
 
     /// <summary>
@@ -65,6 +68,29 @@ public class PlayerProfile : MonoSingleton<PlayerProfile>, ISavable
         }
     }
 
+    public bool EnableNotification
+    {
+        get { return m_EnableNotification; }
+        set { m_EnableNotification = value; SaveManager.Instance.Save(this); }
+    }
+
+    public bool CanActivateNotifications
+    {
+        get { return m_CanActivateNotifications; }
+        set { m_CanActivateNotifications = value; SaveManager.Instance.Save(this); }
+    }
+
+    public bool RecordAndShare
+    {
+        get { return m_RecordAndShare; }
+        set { m_RecordAndShare = value; SaveManager.Instance.Save(this); }
+    }
+
+    public void CallSupportPage()
+    {
+        UnityEngine.Application.OpenURL(ApplicationConfig.SUPPORT_URL);
+    }
+
     public string Lang
     {
         get { return m_Language; }
@@ -103,6 +129,9 @@ public class PlayerProfile : MonoSingleton<PlayerProfile>, ISavable
         a_BinWriter.Write(m_Language);
         a_BinWriter.Write(m_MusicEnabled);
         a_BinWriter.Write(m_SFXEnabled);
+        a_BinWriter.Write(m_EnableNotification);
+        a_BinWriter.Write(m_CanActivateNotifications);
+        a_BinWriter.Write(m_RecordAndShare);
     }
 
     public void OnLoadFromFile(BinaryReader a_BinReader, int a_Version)
@@ -111,6 +140,9 @@ public class PlayerProfile : MonoSingleton<PlayerProfile>, ISavable
         m_Language = a_BinReader.ReadString();
         m_MusicEnabled = a_BinReader.ReadBoolean();
         m_SFXEnabled = a_BinReader.ReadBoolean();
+        m_EnableNotification = a_BinReader.ReadBoolean();
+        m_CanActivateNotifications = a_BinReader.ReadBoolean();
+        m_RecordAndShare = a_BinReader.ReadBoolean();
     }
 
     public void OnResetData()
@@ -119,6 +151,9 @@ public class PlayerProfile : MonoSingleton<PlayerProfile>, ISavable
         m_Language = LocData.LANG_EN;
         m_MusicEnabled = true;
         m_SFXEnabled = true;
+        m_EnableNotification = true;
+        m_CanActivateNotifications = false;
+        m_RecordAndShare = false;
     }
 
     public int GetSaveVersion()

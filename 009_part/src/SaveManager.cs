@@ -57,6 +57,8 @@ public class ApplicationVersion : IComparable<ApplicationVersion>
 
 public static class ApplicationConfig
 {
+    public const string SUPPORT_URL = "https://support.example.com/mobs";
+
     /// <summary>
     /// The save file names of the managers.
     /// </summary>
@@ -95,6 +97,21 @@ public class SaveManager : MonoSingleton<SaveManager>
     string PathOf(ISavable a_Savable)
     {
         return Path.Combine(Application.persistentDataPath, m_Savables[a_Savable].m_Id + ".sav");
+    }
+
+    /// <summary>
+    /// Saves the savable registered under that id.
+    /// </summary>
+    public void Save(string a_Id)
+    {
+        foreach (KeyValuePair<ISavable, Entry> l_Pair in m_Savables)
+        {
+            if (l_Pair.Value.m_Id == a_Id)
+            {
+                Save(l_Pair.Key);
+                return;
+            }
+        }
     }
 
     public void Save(ISavable a_Savable)

@@ -46,6 +46,23 @@ public class ScreenManagerMobs : MonoSingleton<ScreenManagerMobs>
         return ScreenManager.Instance.ShowScreen(aScreen, aArgs, aCallback);
     }
 
+    /// <summary>
+    /// Shows the screen; the value is the screen once the coroutine has ended.
+    /// </summary>
+    public Coroutine<UIScreen> ShowAndGetScreen(RData aScreen, object aArgs)
+    {
+        Coroutine<UIScreen> result = new Coroutine<UIScreen>();
+        result.coroutine = ShowScreen(aScreen, aArgs, s => result.Value = s);
+        return result;
+    }
+
+    public const string LANGUAGE_POPUP_PATH = "Screens/LanguagePopup";
+
+    public Coroutine ShowLanguagePopup()
+    {
+        return ShowScreen(new RData { name = "LanguagePopup", path = LANGUAGE_POPUP_PATH });
+    }
+
     public Coroutine HideScreen(RData aScreen)
     {
         return ScreenManager.Instance.HideScreen(aScreen);
@@ -138,6 +155,13 @@ public class PopupManagerMobs : MonoSingleton<PopupManagerMobs>
     public void ShowGenericOkPopup(string aTitle, string aMessage, string aOkLabel, Action aOnOk = null, Action aOnClose = null)
     {
         m_Popups.Add(new GenericOkPopup { m_Title = aTitle, m_Message = aMessage, m_OkLabel = aOkLabel, m_OnOk = aOnOk, m_OnClose = aOnClose });
+    }
+
+    public void ShowGameInfoPopup()
+    {
+        LocManager loc = LocManager.Instance;
+        ShowGenericOkPopup(loc.GetString(LocData.SECTION_POPUP, "POPUP_GAME_INFO_TITLE"),
+            loc.GetString(LocData.SECTION_POPUP, "POPUP_GAME_INFO_VERSION", Application.version), loc.GetString(LocData.SECTION_POPUP, "POPUP_OK"));
     }
 
     /// <summary>

@@ -14,7 +14,7 @@ public class ProfileManager : MonoSingleton<ProfileManager>
 /// <summary>
 /// The game's server side: what runs against the server runs on it.
 /// </summary>
-public class ServerManager : MonoSingleton<ServerManager>
+public partial class ServerManager : MonoSingleton<ServerManager>
 {
 }
 

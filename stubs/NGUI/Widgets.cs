@@ -28,6 +28,9 @@ public class UISprite : UIWidget
 public class UIButton : MonoBehaviour
 {
     public bool isEnabled { get; set; } = true;
+    public string normalSprite { get; set; }
+    public string hoverSprite { get; set; }
+    public string pressedSprite { get; set; }
 }
 
 public abstract class UITweener : MonoBehaviour

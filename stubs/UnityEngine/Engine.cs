@@ -43,6 +43,9 @@ namespace UnityEngine
         /// <summary>The application quits: OnApplicationQuit on every live behaviour.</summary>
         public static void Quit() { Engine.Broadcast("OnApplicationQuit"); }
 
+        /// <summary>The key goes down in the next frame.</summary>
+        public static void PressKey(KeyCode aKey) { Engine.s_KeysToPress.Add(aKey); }
+
         /// <summary>What the last frame's OnGUI passes showed: "Label: text" and "Button: text".</summary>
         public static IList<string> ShownGUI { get { return GUI.s_Shown.ToArray(); } }
 
@@ -61,6 +64,8 @@ namespace UnityEngine
             GUI.s_Clicks.Clear();
             SceneManagement.SceneManager.Reset();
             Time.Reset();
+            Application.internetReachability = NetworkReachability.NotReachable;
+            Application.HostOpenedURLs.Clear();
         }
     }
 
@@ -69,6 +74,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> s_GameObjects = new List<GameObject>();
         internal static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         internal static readonly List<KeyValuePair<Object, float>> s_PendingDestroys = new List<KeyValuePair<Object, float>>();
+        internal static readonly List<KeyCode> s_KeysToPress = new List<KeyCode>();
         static readonly Dictionary<string, MethodInfo> s_Messages = new Dictionary<string, MethodInfo>();
 
         internal static void Register(GameObject aGameObject) { s_GameObjects.Add(aGameObject); }
@@ -297,6 +303,9 @@ namespace UnityEngine
         internal static void RunFrame(float aSeconds)
         {
             Time.Advance(aSeconds);
+            Input.s_Down.Clear();
+            Input.s_Down.UnionWith(s_KeysToPress);
+            s_KeysToPress.Clear();
             SceneManagement.SceneManager.FinishLoads();
             List<Behaviour> behaviours = s_GameObjects.Where(go => go.IsLive).SelectMany(go => go.m_Components).OfType<Behaviour>().ToList();
             foreach (Behaviour behaviour in behaviours)

@@ -45,6 +45,14 @@ namespace UnityEngine
         /// <summary>The version of the built application; a host may set it.</summary>
         public static string version { get; set; } = "1.0.0.0";
 
+        /// <summary>This host has no internet; a host may say otherwise.</summary>
+        public static NetworkReachability internetReachability { get; set; }
+
+        /// <summary>Host-facing: the URLs the game opened.</summary>
+        public static readonly System.Collections.Generic.List<string> HostOpenedURLs = new System.Collections.Generic.List<string>();
+
+        public static void OpenURL(string aUrl) { HostOpenedURLs.Add(aUrl); }
+
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 
         /// <summary>Where the game keeps its saved files; a host may point it elsewhere.</summary>
