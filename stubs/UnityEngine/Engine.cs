@@ -43,6 +43,13 @@ namespace UnityEngine
         /// <summary>The application quits: OnApplicationQuit on every live behaviour.</summary>
         public static void Quit() { Engine.Broadcast("OnApplicationQuit"); }
 
+        /// <summary>The editor draws the gizmos: OnDrawGizmos on every live behaviour, into Gizmos.HostCubes.</summary>
+        public static void DrawGizmos()
+        {
+            Gizmos.HostCubes.Clear();
+            Engine.Broadcast("OnDrawGizmos");
+        }
+
         /// <summary>The key goes down in the next frame.</summary>
         public static void PressKey(KeyCode aKey) { Engine.s_KeysToPress.Add(aKey); }
 

@@ -158,8 +158,50 @@ namespace UnityEngine
 
 namespace UnityEngine
 {
+    /// <summary>A camera looking down its local +z: perspective, or orthographic, over the whole screen.</summary>
     public class Camera : Behaviour
     {
         public float depth { get; set; }
+        public bool orthographic { get; set; }
+        public float orthographicSize { get; set; } = 5f;
+        public float fieldOfView { get; set; } = 60f;
+        public float aspect { get { return (float)Screen.width / Screen.height; } }
+
+        /// <summary>The first enabled camera tagged "MainCamera".</summary>
+        public static Camera main { get { return FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.tag == "MainCamera"); } }
+
+        /// <summary>Half the view's height at a distance along the view.</summary>
+        float HalfHeight(float aDistance)
+        {
+            return orthographic ? orthographicSize : aDistance * (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2f);
+        }
+
+        public Vector3 WorldToScreenPoint(Vector3 aPosition)
+        {
+            Vector3 local = Quaternion.Inverse(transform.rotation) * (aPosition - transform.position);
+            float halfHeight = HalfHeight(local.z);
+            return new Vector3((local.x / (halfHeight * aspect) + 1f) / 2f * Screen.width, (local.y / halfHeight + 1f) / 2f * Screen.height, local.z);
+        }
+
+        public Vector3 ScreenToWorldPoint(Vector3 aPosition)
+        {
+            float halfHeight = HalfHeight(aPosition.z);
+            Vector3 local = new Vector3((aPosition.x / Screen.width * 2f - 1f) * halfHeight * aspect, (aPosition.y / Screen.height * 2f - 1f) * halfHeight, aPosition.z);
+            return transform.position + transform.rotation * local;
+        }
+    }
+
+    /// <summary>Gizmos are not drawn: each shape asked for is kept, for the host to read.</summary>
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+
+        /// <summary>Host-facing: the cubes drawn, as (center, size, colour).</summary>
+        public static readonly List<KeyValuePair<Vector3, KeyValuePair<Vector3, Color>>> HostCubes = new List<KeyValuePair<Vector3, KeyValuePair<Vector3, Color>>>();
+
+        public static void DrawCube(Vector3 aCenter, Vector3 aSize)
+        {
+            HostCubes.Add(new KeyValuePair<Vector3, KeyValuePair<Vector3, Color>>(aCenter, new KeyValuePair<Vector3, Color>(aSize, color)));
+        }
     }
 }
