@@ -14,19 +14,6 @@ namespace BelmeZa
         Fatal
     }
 
-    /// <summary>
-    /// Where a log call was made, with the call stack above it.
-    /// </summary>
-    [Serializable]
-    public class LocationInfo
-    {
-        public string ClassName { get; set; }
-        public string MethodName { get; set; }
-        public string FileName { get; set; }
-        public string LineNumber { get; set; }
-        public StackFrameItem[] StackFrames { get; set; }
-    }
-
     [Serializable]
     public class StackFrameItem
     {
@@ -34,6 +21,15 @@ namespace BelmeZa
         public string MethodName { get; set; }
         public string FileName { get; set; }
         public string LineNumber { get; set; }
+    }
+
+    /// <summary>
+    /// Where a log call was made, with the call stack above it.
+    /// </summary>
+    [Serializable]
+    public class LocationInfo : StackFrameItem
+    {
+        public StackFrameItem[] StackFrames { get; set; }
     }
 
     /// <summary>

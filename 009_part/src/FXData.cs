@@ -28,21 +28,8 @@ public class FXInfo
 /// <summary>
 /// The effect table, an asset of the game.
 /// </summary>
-public class FXEnumMapper : EnumMapper<EFX, FXInfo>
+public class FXEnumMapper : EnumMapperAsset<FXEnumMapper, EFX, FXInfo>
 {
-    private static FXEnumMapper m_Value;
-
-    public static FXEnumMapper Value
-    {
-        get
-        {
-            if (m_Value == null)
-            {
-                m_Value = Resources.Load<FXEnumMapper>("FXEnumMapper");
-            }
-            return m_Value;
-        }
-    }
 }
 
 /// <summary>

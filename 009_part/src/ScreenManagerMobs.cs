@@ -15,21 +15,8 @@ public enum EScreen
 /// <summary>
 /// The game's screens by EScreen, an asset of the game.
 /// </summary>
-public class ScreenEnumMapper : EnumMapper<EScreen, RData>
+public class ScreenEnumMapper : EnumMapperAsset<ScreenEnumMapper, EScreen, RData>
 {
-    private static ScreenEnumMapper m_Value;
-
-    public static ScreenEnumMapper Value
-    {
-        get
-        {
-            if (m_Value == null)
-            {
-                m_Value = Resources.Load<ScreenEnumMapper>("ScreenEnumMapper");
-            }
-            return m_Value;
-        }
-    }
 }
 
 /// <summary>
