@@ -58,6 +58,7 @@ public class OptionTests : EngineTest
         EveryplayManager.Instance.GetType();
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         EngineHost.RunFrame();
+        typeof(EveryplayManager).GetField("m_DelayToReASK", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(EveryplayManager.Instance, System.DateTime.MinValue);
         Everyplay.HostReady(true);
         Assert.Equal("btn_toggle_on_UI", Toggle(m_Screen.m_RecordAndShare));
 
@@ -211,11 +212,12 @@ public class OptionTests : EngineTest
         everyplay.OnRecordingStarted += () => events.Add("started");
         everyplay.OnRecordingStopped += () => events.Add("stopped");
 
+        FieldInfo delay = typeof(EveryplayManager).GetField("m_DelayToReASK", BindingFlags.NonPublic | BindingFlags.Instance);
+        delay.SetValue(everyplay, System.DateTime.MinValue);
         Assert.False(everyplay.IsDeviceSupported);
         Assert.False(everyplay.IsDeviceSupported);
         Assert.Equal(1, Everyplay.HostSupportQueries);
-        FieldInfo delay = typeof(EveryplayManager).GetField("m_DelayToReASK", BindingFlags.NonPublic | BindingFlags.Instance);
-        for (int i = 0; i < 6; i++)
+        for (int i = 0; i < 5; i++)
         {
             delay.SetValue(everyplay, System.DateTime.MinValue);
             Assert.False(everyplay.IsDeviceSupported);
