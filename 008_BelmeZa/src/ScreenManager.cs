@@ -107,21 +107,22 @@ namespace BelmeZa
 
         public Coroutine HideScreen(RData aScreen)
         {
-            return StartCoroutine(DoHideScreens(s => s.Equals(aScreen)));
+            return StartCoroutine(DoHideScreens((key, screen) => key.Equals(aScreen)));
         }
 
         public Coroutine HideScreenLayer(Layer aLayer)
         {
-            return StartCoroutine(DoHideScreens(s => GetScreen(s) != null && GetScreen(s).transform.parent == aLayer.Root));
+            return StartCoroutine(DoHideScreens((key, screen) => screen != null && screen.transform.parent == aLayer.Root));
         }
 
-        private IEnumerator DoHideScreens(Predicate<RData> aWhich)
+        private IEnumerator DoHideScreens(Func<RData, UIScreen, bool> aWhich)
         {
-            foreach (RData key in new List<RData>(m_Screens.Keys))
+            foreach (KeyValuePair<RData, UIScreen> pair in new List<KeyValuePair<RData, UIScreen>>(m_Screens))
             {
-                if (aWhich(key))
+                RData key = pair.Key;
+                UIScreen screen = pair.Value;
+                if (aWhich(key, screen))
                 {
-                    UIScreen screen = m_Screens[key];
                     m_Screens.Remove(key);
                     if (screen != null)
                     {
@@ -156,7 +157,7 @@ namespace BelmeZa
         {
             if (aTransition)
             {
-                yield return DoHideScreens(s => true);
+                yield return DoHideScreens((key, screen) => true);
             }
             m_IsLoadingLevel = true;
             yield return SceneManager.LoadSceneAsync(aSceneName);

@@ -65,31 +65,6 @@ public class NativeApiManager : MonoSingleton<NativeApiManager>
 }
 
 /// <summary>
-/// The internet's availability, and the moment it comes back.
-/// </summary>
-public partial class ServerManager
-{
-    bool m_WasAvailable;
-
-    public event Action OnInternetOnline;
-
-    public bool InternetAvailable
-    {
-        get { return Application.internetReachability != NetworkReachability.NotReachable; }
-    }
-
-    void Update()
-    {
-        bool available = InternetAvailable;
-        if (available && !m_WasAvailable && OnInternetOnline != null)
-        {
-            OnInternetOnline();
-        }
-        m_WasAvailable = available;
-    }
-}
-
-/// <summary>
 /// The prestige of the player, while it runs.
 /// </summary>
 public class PrestigeManager : MonoSingleton<PrestigeManager>

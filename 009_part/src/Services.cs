@@ -12,10 +12,29 @@ public class ProfileManager : MonoSingleton<ProfileManager>
 }
 
 /// <summary>
-/// The game's server side: what runs against the server runs on it.
+/// The game's server side: the internet's availability and the moment it comes back; what runs
+/// against the server runs on it.
 /// </summary>
-public partial class ServerManager : MonoSingleton<ServerManager>
+public class ServerManager : MonoSingleton<ServerManager>
 {
+    bool m_WasAvailable;
+
+    public event Action OnInternetOnline;
+
+    public bool InternetAvailable
+    {
+        get { return Application.internetReachability != NetworkReachability.NotReachable; }
+    }
+
+    void Update()
+    {
+        bool available = InternetAvailable;
+        if (available && !m_WasAvailable && OnInternetOnline != null)
+        {
+            OnInternetOnline();
+        }
+        m_WasAvailable = available;
+    }
 }
 
 public static class CurrencyRateManager
