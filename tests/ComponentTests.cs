@@ -8,24 +8,27 @@ public class ComponentTests : EngineTest
     [Fact]
     public void PiercedBlockerHoleFollowsItsTargetThroughBothCameras()
     {
-        GameUI gameUI = new GameObject("GameUI").AddComponent<GameUI>();
-        Camera gameCamera = gameUI.gameObject.AddComponent<Camera>();
-        gameCamera.fieldOfView = 90f;
-        gameUI.m_ScreenCameras = new[] { gameCamera };
-        GameManager.Instance.m_GameUI = gameUI;
+        MainFlowTests.RegisterScreens();
+        EngineHost.Start(typeof(MainManager).Assembly);
+        MainManager.Instance.ChangePlanet();
+        Assert.True(EngineHost.RunUntil(() => GameManager.Instance.m_GameUI != null, 100));
 
-        GameObject root = new GameObject("Blocker");
-        PiercedBlockerScreen screen = root.AddComponent<PiercedBlockerScreen>();
-        Camera screenCamera = root.AddComponent<Camera>();
+        GameObject prefab = new GameObject("Blocker");
+        Resources.Register("Screens/Blocker", prefab);
+        PiercedBlockerScreen blocker = prefab.AddComponent<PiercedBlockerScreen>();
+        blocker.m_Layer = "Popup";
+        Camera screenCamera = prefab.AddComponent<Camera>();
         screenCamera.orthographic = true;
         screenCamera.orthographicSize = 1f;
-        screenCamera.transform.position = new Vector3(100, 0, 0);
-        screen.m_ScreenCameras = new[] { screenCamera };
-        screen.m_Hole = new GameObject("Hole").transform;
+        prefab.transform.position = new Vector3(100, 0, 0);
+        blocker.m_ScreenCameras = new[] { screenCamera };
+        blocker.m_Hole = new GameObject("Hole").transform;
+        blocker.m_Hole.SetParent(prefab.transform, false);
         Transform target = new GameObject("Target").transform;
         target.position = new Vector3(0, 0, 10);
 
-        screen.InitInfos(new PiercedBlockerInfo { m_Transform = target });
+        PiercedBlockerScreen screen = null;
+        ScreenManager.Instance.ShowScreen(new RData { name = "Blocker", path = "Screens/Blocker" }, new PiercedBlockerInfo { m_Transform = target }, s => screen = (PiercedBlockerScreen)s);
         EngineHost.RunFrame();
         Assert.Equal(new Vector3(100, 0, 10), screen.m_Hole.position);
 
@@ -98,12 +101,17 @@ public class ComponentTests : EngineTest
         constrained.m_ConstraintY = true;
         constrained.transform.position = new Vector3(0, 10, 10);
         constrained.transform.rotation = Quaternion.Euler(0, 30, 0);
+        LookAtCamera rolled = new GameObject("Rolled").AddComponent<LookAtCamera>();
+        rolled.transform.position = new Vector3(0, 0, 10);
+        rolled.transform.rotation = Quaternion.Euler(0, 30, 90);
 
         EngineHost.RunFrame();
         Assert.Equal(Vector3.right, free.transform.forward);
         Vector3 angles = constrained.transform.eulerAngles;
         Assert.Equal(30f, angles.y, 3);
         Assert.Equal(315f, angles.x, 3);
+        Assert.Equal(Vector3.forward, rolled.transform.forward);
+        Assert.Equal(Vector3.left, rolled.transform.up);
     }
 
     [Fact]

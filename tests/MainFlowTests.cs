@@ -22,7 +22,17 @@ public class MainFlowTests : EngineTest
                 fade.m_ProgressBar = prefab.AddComponent<UISlider>();
                 fade.m_Layer = "Transition";
             }
-            else if (screen == EScreen.GameUI) prefab.AddComponent<GameUI>().m_Layer = "Game";
+            else if (screen == EScreen.GameUI)
+            {
+                GameUI gameUI = prefab.AddComponent<GameUI>();
+                gameUI.m_Layer = "Game";
+                gameUI.m_Hud = Child(prefab, "Hud");
+                gameUI.m_FairyHud = Child(prefab, "Fairy").AddComponent<FairyHud>();
+                gameUI.m_FairyHud.m_PowerupFeedback = Child(gameUI.m_FairyHud.gameObject, "Feedback");
+                Child(prefab, "Upgrades").AddComponent<UpgradeScreen>();
+                gameUI.m_ScreenCameras = new[] { prefab.AddComponent<Camera>() };
+                gameUI.m_ScreenCameras[0].fieldOfView = 90f;
+            }
             else if (screen == EScreen.MainScreen) prefab.AddComponent<MainScreen>().m_Layer = "MainMenu";
             else if (screen == EScreen.MainSelector) prefab.AddComponent<MainLevelSelector>().m_Layer = "MainMenu";
             else prefab.AddComponent<UIScreen>().m_Layer = "MainMenu";
@@ -30,6 +40,13 @@ public class MainFlowTests : EngineTest
         GameObject language = new GameObject("LanguagePopup");
         Resources.Register(ScreenManagerMobs.LANGUAGE_POPUP_PATH, language);
         language.AddComponent<UIScreen>().m_Layer = "Popup";
+    }
+
+    static GameObject Child(GameObject aParent, string aName)
+    {
+        GameObject child = new GameObject(aName);
+        child.transform.SetParent(aParent.transform, false);
+        return child;
     }
 
     static UIScreen Shown(EScreen aScreen) { return ScreenManager.Instance.GetScreen(ScreenEnumMapper.Value[aScreen]); }

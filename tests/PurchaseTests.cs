@@ -92,8 +92,8 @@ public class PurchaseTests : EngineTest
     public void PendingPurchasesAreConsumedOnceOrActivatedAtTheMainScreen()
     {
         GoogleIAB.HostOpenStore(Sku("mobs.hc.small", "$1", 1000000));
-        GooglePurchase pending = GoogleIAB.HostCompletePurchase("mobs.hc.small");
-        GoogleIAB.HostCompletePurchase("mobs.noads");
+        GooglePurchase pending = GoogleIAB.HostHoldPendingPurchase("mobs.hc.small", "mobs.hc.small");
+        GoogleIAB.HostHoldPendingPurchase("mobs.noads", "");
         MainFlowTests.RegisterScreens();
         EngineHost.Start(typeof(MainManager).Assembly);
         IAPManager iap = StartIAP();
@@ -117,7 +117,7 @@ public class PurchaseTests : EngineTest
         MainManager.Instance.GetType();
         IAPManager iap = StartIAP();
         ((IAPAndroid)iap.Store).PurchaseAndConsumeProduct("mobs.hc.small");
-        GooglePurchase bought = GoogleIAB.HostCompletePurchase("mobs.hc.small");
+        GooglePurchase bought = GoogleIAB.HostCompletePurchase();
         EngineHost.RunFrames(2);
         Assert.Equal(new[] { (true, "mobs.hc.small") }, m_Results);
         Assert.Single(TransactionCall.HostCalls, c => c.StartsWith(bought.purchaseToken));
@@ -125,9 +125,10 @@ public class PurchaseTests : EngineTest
         Assert.Single(m_Results);
 
         iap.PurchaseProduct("mobs.starter");
-        GoogleIAB.HostCompletePurchase("mobs.starter");
+        GoogleIAB.HostCompletePurchase();
         EngineHost.RunFrames(2);
         Assert.True(ShopManager.Instance.IsOneTimePurchaseActive("mobs.starter"));
+
         Assert.Equal(500, CurrencyManager.Instance.HardCurrencyBought);
 
         Assert.True(CheatManager.RunCheat("IPOP", "TestTransaction"));

@@ -1,7 +1,7 @@
 // Stand-in for the outside store billing plug-in (GoogleIAB, GoogleIABManager and its events,
 // GoogleSkuInfo, GooglePurchase, Prime31.Utils). There is no store on this host: billing is not
 // supported, nothing is bought and nothing is pending. Only a host's own calls (Host*) can make the
-// store support billing, list products, or complete a purchase.
+// store support billing, list products, hold a pending purchase, or complete the purchase asked for.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -60,6 +60,7 @@ public static class GoogleIAB
     static readonly List<GoogleSkuInfo> s_Products = new List<GoogleSkuInfo>();
     static readonly List<GooglePurchase> s_Owned = new List<GooglePurchase>();
     static int s_NextOrder;
+    static GooglePurchase s_Asked;
 
     /// <summary>Host-facing: the product ids the game queried, in order.</summary>
     public static readonly List<string> HostQueried = new List<string>();
@@ -71,12 +72,24 @@ public static class GoogleIAB
         s_Products.AddRange(aProducts);
     }
 
-    /// <summary>Host-facing: the player bought the product; the store answers the purchase asked for, or holds it as pending.</summary>
-    public static GooglePurchase HostCompletePurchase(string aProductId, string aPayload = null)
+    /// <summary>Host-facing: the player pays for the purchase the game asked for, which the store answers with the game's payload; null when none was asked.</summary>
+    public static GooglePurchase HostCompletePurchase()
     {
-        GooglePurchase purchase = new GooglePurchase { productId = aProductId, orderId = "order." + (++s_NextOrder), purchaseToken = Guid.NewGuid().ToString(), developerPayload = aPayload ?? aProductId };
+        GooglePurchase purchase = s_Asked;
+        if (purchase == null) return null;
+        s_Asked = null;
+        purchase.orderId = "order." + (++s_NextOrder);
+        purchase.purchaseToken = Guid.NewGuid().ToString();
         s_Owned.Add(purchase);
         GoogleIABManager.PurchaseSucceeded(purchase);
+        return purchase;
+    }
+
+    /// <summary>Host-facing: a purchase made before the game started and not consumed yet; the store holds it as pending.</summary>
+    public static GooglePurchase HostHoldPendingPurchase(string aProductId, string aPayload)
+    {
+        GooglePurchase purchase = new GooglePurchase { productId = aProductId, orderId = "order." + (++s_NextOrder), purchaseToken = Guid.NewGuid().ToString(), developerPayload = aPayload };
+        s_Owned.Add(purchase);
         return purchase;
     }
 
@@ -86,6 +99,7 @@ public static class GoogleIAB
         s_Supported = false;
         s_Products.Clear();
         s_Owned.Clear();
+        s_Asked = null;
         HostQueried.Clear();
     }
 
@@ -105,6 +119,7 @@ public static class GoogleIAB
     public static void purchaseProduct(string aSku, string aDeveloperPayload)
     {
         if (!s_Supported) GoogleIABManager.PurchaseFailed("Billing is not available on this host.", 3);
+        else s_Asked = new GooglePurchase { productId = aSku, developerPayload = aDeveloperPayload };
     }
 
     /// <summary>Consumes an owned purchase, found by its payload or product id.</summary>

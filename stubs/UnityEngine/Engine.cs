@@ -239,7 +239,7 @@ namespace UnityEngine
             {
                 if (!(pair.Key is Transform) && !(pair.Key is GameObject)) CopySerialized(pair.Key, pair.Value, map);
             }
-            if (aParent != null) clone.transform.SetParent(aParent, !aPosition.HasValue);
+            if (aParent != null) clone.transform.SetParent(aParent, false);
             if (aPosition.HasValue) clone.transform.position = aPosition.Value;
             if (aRotation.HasValue) clone.transform.rotation = aRotation.Value;
             if (clone.IsLive) PropagateActive(clone, true);

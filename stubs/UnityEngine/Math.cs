@@ -122,7 +122,13 @@ namespace UnityEngine
             if (f == Vector3.zero) return identity;
             float yaw = (float)Math.Atan2(f.x, f.z) * Mathf.Rad2Deg;
             float pitch = -(float)Math.Asin(Mathf.Clamp(f.y, -1f, 1f)) * Mathf.Rad2Deg;
-            return Euler(pitch, yaw, 0f);
+            Quaternion noRoll = Euler(pitch, yaw, 0f);
+            // then the roll about the forward that brings the up as near to aUp as it can be
+            Vector3 up = aUp - Vector3.Dot(aUp, f) * f;
+            if (up.sqrMagnitude < 1e-9f) return noRoll;
+            Vector3 from = noRoll * Vector3.up;
+            float roll = (float)Math.Atan2(Vector3.Dot(Vector3.Cross(from, up), f), Vector3.Dot(from, up)) * Mathf.Rad2Deg;
+            return AngleAxis(roll, f) * noRoll;
         }
 
         public override bool Equals(object o) { return o is Quaternion && this == (Quaternion)o; }

@@ -1,7 +1,7 @@
 // Stand-in for the game engine (UnityEngine): the engine's serialization of components and assets.
 // Serialized fields are the public ones and those marked [SerializeField]; a serializable class or
-// list field is never null on a component; Instantiate copies serialized fields, pointing
-// references inside the copied hierarchy at the copies; a data asset is read from a JSON file,
+// list field is never null on a component; Instantiate copies serialized fields, and what is set on
+// the engine's own components, pointing references inside the copied hierarchy at the copies; a data asset is read from a JSON file,
 // fields by name, then OnAfterDeserialize.
 using System;
 using System.Collections;
@@ -106,7 +106,17 @@ namespace UnityEngine
 
         internal static void CopyFields(object aSource, object aTarget, Dictionary<Object, Object> aMap)
         {
-            foreach (FieldInfo field in SerializedFields(aSource.GetType())) field.SetValue(aTarget, CopyValue(field.GetValue(aSource), aMap));
+            foreach (FieldInfo field in SerializedFields(aSource.GetType()).Concat(EngineFields(aSource.GetType()))) field.SetValue(aTarget, CopyValue(field.GetValue(aSource), aMap));
+        }
+
+        /// <summary>What is set on the engine's own components (a camera's size, a behaviour's enabled, a widget's text): their fields below Component.</summary>
+        static IEnumerable<FieldInfo> EngineFields(Type aType)
+        {
+            for (Type type = aType; type != null && type != typeof(Component) && type != typeof(Object) && type != typeof(object); type = type.BaseType)
+            {
+                if (type.Assembly != typeof(Serialization).Assembly) continue;
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) if (!field.IsInitOnly) yield return field;
+            }
         }
 
         static object CopyValue(object aValue, Dictionary<Object, Object> aMap)
