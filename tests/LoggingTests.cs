@@ -58,17 +58,19 @@ public class LoggingTests : EngineTest
         UnityDebugAppender appender = new UnityDebugAppender { Layout = new PatternLayout("%level %message") };
         appender.ActivateOptions();
         ILog log = NewLogger(appender);
+        log.Logger.Repository.RendererMap.Put(typeof(RDataSnapshot), new RDataSnapshotCsvRenderer());
         GameObject context = new GameObject("Context");
 
         log.Debug("a");
         log.Info("b");
         log.Warn("c");
-        log.Error(new LogMessageWithContext("d", context));
+        new LogWrapper(log).Error(new RDataSnapshot { RefCountTotal = 3 }, context);
         log.Fatal(new string('x', LogMessageUtils.MAX_MESSAGE_LENGTH));
 
         Assert.Equal(new[] { LogType.Log, LogType.Log, LogType.Warning, LogType.Error, LogType.Error, LogType.Error }, LogCapture.Entries.Select(e => e.Type));
         Assert.Equal("WARN c", LogCapture.Entries[2].Message);
         Assert.Same(context, LogCapture.Entries[3].Context);
+        Assert.Equal("ERROR RDATA SNAPSHOT (None)\nTotal References on RDatas;3\n", LogCapture.Entries[3].Message);
         Assert.Null(LogCapture.Entries[2].Context);
         Assert.Equal(LogMessageUtils.MAX_MESSAGE_LENGTH, LogCapture.Entries[4].Message.Length);
         Assert.Equal(new string('x', "FATAL ".Length), LogCapture.Entries[5].Message);

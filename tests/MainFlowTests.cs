@@ -63,7 +63,7 @@ public class MainFlowTests : EngineTest
     {
         MainManager main = MainManager.Instance;
         Assert.True(main.Initialized);
-        ScreenManager.Instance.ShowScreen(ScreenEnumMapper.Value[EScreen.NormalTransition]);
+        main.ShowLoading();
         PlayerProfile.Instance.MusicEnabled = false;
         AudioController.EnableMusic(true);
         LevelManager.Instance.FaceLevel = 8;
@@ -77,6 +77,8 @@ public class MainFlowTests : EngineTest
         Assert.Equal(CameraManager.View.HomeMenu, CameraManager.Instance.CurrentView);
         Assert.Null(Shown(EScreen.NormalTransition));
         Assert.Single(LogCapture.Entries, e => e.Message.StartsWith("Analytics event InitialLoading_Completed"));
+        main.ShowLoading();
+        Assert.NotNull(Shown(EScreen.NormalTransition));
 
         main.LoadMainScreen();
         EngineHost.RunFrames(20);

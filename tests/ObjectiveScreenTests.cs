@@ -26,23 +26,20 @@ public class ObjectiveScreenTests : EngineTest
         return marker;
     }
 
-    static void StartFX()
+    /// <summary>The player enters the game from the start: the level load starts the effects, the game screen shows.</summary>
+    public ObjectiveScreenTests()
     {
         GameObject burst = new GameObject("UI_StarBurst");
         Resources.Register("FX/UI_StarBurst", burst);
         burst.AddComponent<ParticleSystem>();
-        FXManager.Instance.InitManager();
-        Assert.True(EngineHost.RunUntil(() => FXManager.Instance.Initialized, 10));
+        MainFlowTests.RegisterScreens();
+        EngineHost.Start(typeof(MainManager).Assembly);
+        MainManager.Instance.ChangePlanet();
+        Assert.True(EngineHost.RunUntil(() => GameManager.Instance.m_GameUI != null && FXManager.Instance.Initialized, 100));
     }
 
     static ObjectiveCompleteScreen NewScreen()
     {
-        GameUI gameUI = new GameObject("GameUI").AddComponent<GameUI>();
-        gameUI.m_Hud = Child<UIWidget>(gameUI.gameObject, "Hud").gameObject;
-        gameUI.m_FairyHud = Child<FairyHud>(gameUI.gameObject, "Fairy");
-        gameUI.m_FairyHud.m_PowerupFeedback = new GameObject("Feedback");
-        GameManager.Instance.m_GameUI = gameUI;
-        GameManager.Instance.m_UpgradeScreen = new GameObject("Upgrades").AddComponent<UpgradeScreen>();
         GameManager.Instance.m_UpgradeScreen.SetPanelOpenState(true, UpgradeScreen.UpgradeSection.Monster, 0, false, false);
 
         GameObject root = new GameObject("ObjectiveComplete");
@@ -72,7 +69,6 @@ public class ObjectiveScreenTests : EngineTest
     [Fact]
     public void ShowMarksThePlanetsAndPromotesWhatApplies()
     {
-        StartFX();
         ObjectiveCompleteScreen screen = NewScreen();
         LevelManager.Instance.FaceLevel = 10;
         int closed = 0;
@@ -146,7 +142,6 @@ public class ObjectiveScreenTests : EngineTest
     [Fact]
     public void PlanetMarkersShowTheirStateAndAnimateOnlyWhenFocused()
     {
-        StartFX();
         GameObject root = new GameObject("Markers");
         ObjectiveCompletePlanetUI planet = Marker(root, "Planet");
         planet.Init(14, false, true, false, false, false);
@@ -183,7 +178,8 @@ public class ObjectiveScreenTests : EngineTest
     [Fact]
     public void FXManagerPoolsEachEffectAndFollowsTheQuality()
     {
-        StartFX();
+        MainManager.Instance.LoadMainScreen();
+        Assert.True(EngineHost.RunUntil(() => ScreenManager.Instance.GetScreen(ScreenEnumMapper.Value[EScreen.MainScreen]) != null, 100));
         FXManager fx = FXManager.Instance;
         PoolGroup group = PoolManager.Instance.GetPoolGroup("FX");
         Assert.Equal(6, group.GetComponentsInChildren<FXHelper>(true).Length);

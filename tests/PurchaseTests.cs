@@ -98,6 +98,7 @@ public class PurchaseTests : EngineTest
         EngineHost.Start(typeof(MainManager).Assembly);
         IAPManager iap = StartIAP();
         Assert.True(iap.IsPendingPurchase());
+        int hardCurrency = CurrencyManager.Instance.HardCurrency;
 
         MainManager.Instance.LoadMainScreen();
         EngineHost.RunFrames(30);
@@ -108,6 +109,7 @@ public class PurchaseTests : EngineTest
         Assert.Contains(LogCapture.Entries, e => e.Message.StartsWith("Analytics event NonSpender_New_CurrencyPack_Purchase {Pack_ID=mobs.hc.small, Price=1, Promotion=True"));
         Assert.Contains(LogCapture.Entries, e => e.Message == "Purchase tracked mobs.hc.small 1 CAD");
         Assert.Equal(20 + 100, ShopManager.Instance.GetHardCurrencyValueByExternalProductId("mobs.hc.small"));
+        Assert.Equal((hardCurrency + 20 + 100, 20 + 100), (CurrencyManager.Instance.HardCurrency, CurrencyManager.Instance.HardCurrencyBought));
     }
 
     [Fact]
@@ -128,7 +130,8 @@ public class PurchaseTests : EngineTest
         GoogleIAB.HostCompletePurchase();
         EngineHost.RunFrames(2);
         Assert.True(ShopManager.Instance.IsOneTimePurchaseActive("mobs.starter"));
-
+        EngineHost.RunFrames(6, 1f);
+        Assert.Equal(new[] { (true, "mobs.hc.small"), (true, "mobs.starter") }, m_Results);
         Assert.Equal(500, CurrencyManager.Instance.HardCurrencyBought);
 
         Assert.True(CheatManager.RunCheat("IPOP", "TestTransaction"));

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using log4net.ObjectRenderer;
 using UnityEngine;
 
 namespace BelmeZa
@@ -19,11 +21,24 @@ namespace BelmeZa
         public Object Context { get; private set; }
 
         /// <summary>
-        /// The message alone, as log4net renders it.
+        /// The message alone, as its own text; log4net renders it through its renderer map with
+        /// LogMessageWithContextRenderer.
         /// </summary>
         public override string ToString()
         {
             return Message == null ? string.Empty : Message.ToString();
+        }
+    }
+
+    /// <summary>
+    /// Renders a LogMessageWithContext as log4net renders its message alone, with the renderer the
+    /// map holds for the message's type.
+    /// </summary>
+    public sealed class LogMessageWithContextRenderer : IObjectRenderer
+    {
+        public void RenderObject(RendererMap aRendererMap, object aObj, TextWriter aWriter)
+        {
+            aRendererMap.FindAndRender(((LogMessageWithContext)aObj).Message, aWriter);
         }
     }
 

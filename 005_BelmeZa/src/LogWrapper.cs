@@ -62,6 +62,7 @@ namespace BelmeZa
 			// The cast assumes every ILog passed in also implements ILoggerWrapper; any other ILog
 			// throws InvalidCastException here, at construction time.
 			mLogger = ((ILoggerWrapper) mLog).Logger;
+			mLogger.Repository.RendererMap.Put(typeof(LogMessageWithContext), new LogMessageWithContextRenderer());
 		}
 
 		/// <summary>

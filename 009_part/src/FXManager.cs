@@ -44,7 +44,8 @@ public class FXManager : MonoSingleton<FXManager>, IManager
 		mAllFXs = new System.Collections.Generic.Dictionary<GameObject, FXData>();
 		
 		m_PoolGroup = MonoSingleton<PoolManager>.Instance.GetPoolGroup(EPoolGroup.FX.ToString());
-		m_CyclingPoolByFXInfo = new System.Collections.Generic.Dictionary<FXInfo, DynamicCyclingPool>();
+		// The pool group outlives the level, and so do its pools: a later InitManager keeps them here.
+		if (m_CyclingPoolByFXInfo == null) m_CyclingPoolByFXInfo = new System.Collections.Generic.Dictionary<FXInfo, DynamicCyclingPool>();
 		EFX[] array = Enum.GetValues(typeof(EFX)) as EFX[];
 		EFX[] res = array;
 		for (int i = 0; i < res.Length; i++)
@@ -71,7 +72,8 @@ public class FXManager : MonoSingleton<FXManager>, IManager
 	private void OnPoolReady(PoolGroup aPoolGroup)
 	{
 		// Subscribed only once the pools exist, so a quality change cannot touch pools before they
-		// are loaded.
+		// are loaded; taken off first, as each InitManager comes back here.
+		MonoSingleton<PlayerProfile>.Instance.QualityChangedEvent -= new System.Action<bool>(PlayerProfile_OnQualityChangedEvent);
 		MonoSingleton<PlayerProfile>.Instance.QualityChangedEvent += new System.Action<bool>(PlayerProfile_OnQualityChangedEvent);
 		// Helpers must be attached before anyone spawns, because PlayAtComponent calls helper
 		// without a null check.

@@ -94,12 +94,17 @@ public class GameManager : MonoSingleton<GameManager>
     }
 
     /// <summary>
-    /// From the planet seen from space to the game: the game camera and the game screen.
+    /// From the planet seen from space to the game: the game camera and the game screen, with the
+    /// upgrade panel it holds.
     /// </summary>
     public IEnumerator SwitchFromOuterSpaceToGame()
     {
         MonoSingleton<CameraManager>.Instance.SetGameView();
-        yield return MonoSingleton<ScreenManagerMobs>.Instance.ShowScreen(ScreenEnumMapper.Value[EScreen.GameUI], null, s => m_GameUI = s as GameUI);
+        yield return MonoSingleton<ScreenManagerMobs>.Instance.ShowScreen(ScreenEnumMapper.Value[EScreen.GameUI], null, s =>
+        {
+            m_GameUI = s as GameUI;
+            m_UpgradeScreen = s.GetComponentInChildren<UpgradeScreen>(true);
+        });
     }
 
     public bool IsPaused

@@ -287,6 +287,12 @@ public class IAPAndroid : AbstractIAP
 		m_IsBusy = false;		
 		MonoSingleton<MainManager>.Instance.StartCoroutine(waitShopReadyThen(()=>{
 			DoConsumeOrActivate(purchase);
+			// a one-time purchase is not consumed: activated, it ends here
+			if(MonoSingleton<ShopManager>.Instance.IsOneTimePurchase(purchase.productId))
+			{
+				CoroutineExtensions.SafeStop(m_Timeout, CoroutineMonoBehaviour);
+				OnTransactionCompleted(true, purchase.productId);
+			}
 		}));		
 	}
 	
@@ -389,6 +395,7 @@ public class IAPAndroid : AbstractIAP
 		int quantity = MonoSingleton<ShopManager>.Instance.GetHardCurrencyValueByExternalProductId(aProductId);
 		
 		SendAnalyticOnPurchase(aProductId);
+		MonoSingleton<CurrencyManager>.Instance.AddHardCurrency(quantity, true);
 
 		m_IsBusy = false;
 		OnTransactionCompleted(true, aProductId);

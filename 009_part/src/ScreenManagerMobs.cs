@@ -56,11 +56,11 @@ public class ScreenManagerMobs : MonoSingleton<ScreenManagerMobs>
     }
 
     /// <summary>
-    /// Shows the loading screen; the id it gives hides it again with HideLoadingScreen.
+    /// Shows the loading screen unless it is up; the id it gives hides it again with HideLoadingScreen.
     /// </summary>
     public int ShowLoadingScreen()
     {
-        if (m_LoadingIds.Count == 0)
+        if (!IsLoadingScreenShown())
         {
             ShowScreen(ScreenEnumMapper.Value[EScreen.NormalTransition]);
         }
