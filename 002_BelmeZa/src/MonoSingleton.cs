@@ -34,14 +34,6 @@ namespace BelmeZa
             }
         }
 
-        /// <summary>
-        /// The instance if there is one, without creating it.
-        /// </summary>
-        public static T InstanceQuick
-        {
-            get { return m_Instance; }
-        }
-
         public static bool IsInstantiated
         {
             get { return m_Instance != null; }

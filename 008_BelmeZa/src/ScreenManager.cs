@@ -40,11 +40,6 @@ namespace BelmeZa
         private readonly List<LoadingBreakData> m_LoadingBreaks = new List<LoadingBreakData>();
         private bool m_IsLoadingLevel;
 
-        public bool IsLoadingLevel
-        {
-            get { return m_IsLoadingLevel; }
-        }
-
         protected override void Init()
         {
             DontDestroyOnLoad(gameObject);

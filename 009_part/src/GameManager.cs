@@ -177,13 +177,11 @@ public class UpgradeScreen : UIScreen
     }
 
     public bool IsPanelOpen { get; private set; }
-    public UpgradeSection CurrentSection { get; private set; }
     public Animator m_Animator;
 
     public void SetPanelOpenState(bool aOpen, UpgradeSection aSection, int aIndex, bool aAnimate, bool aPlaySound)
     {
         IsPanelOpen = aOpen;
-        CurrentSection = aSection;
     }
 
     /// <summary>

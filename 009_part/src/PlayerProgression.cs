@@ -1,9 +1,8 @@
 /// <summary>
-/// Where the player stands at one moment: the face level reached.
+/// Where the player stands at one moment.
 /// </summary>
 public class PlayerProgression
 {
-    public int m_FaceLevel;
 }
 
 /// <summary>

@@ -79,14 +79,13 @@ public class SaveManager : MonoSingleton<SaveManager>
     class Entry
     {
         public string m_Id;
-        public UnityEngine.Object m_Owner;
     }
 
     readonly Dictionary<ISavable, Entry> m_Savables = new Dictionary<ISavable, Entry>();
 
     public void Register(ISavable a_Savable, string a_Id, UnityEngine.Object a_Owner)
     {
-        m_Savables[a_Savable] = new Entry { m_Id = a_Id, m_Owner = a_Owner };
+        m_Savables[a_Savable] = new Entry { m_Id = a_Id };
     }
 
     public void Unregister(ISavable a_Savable)

@@ -17,15 +17,12 @@ public class WorldManager : MonoSingleton<WorldManager>
 }
 
 /// <summary>
-/// The weather of the planet, moving with the game's time.
+/// The weather of the planet; what moves it is not in this slice of the game.
 /// </summary>
 public class WeatherManager : MonoSingleton<WeatherManager>
 {
-    public float WeatherTime { get; private set; }
-
     public void UpdateManager(float aDeltaTime)
     {
-        WeatherTime += aDeltaTime;
     }
 }
 

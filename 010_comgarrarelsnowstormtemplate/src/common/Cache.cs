@@ -76,13 +76,11 @@ namespace allalor.common.caching
 
 		public Cache(Func<T, K> primaryKey)
 		{
-			if(primaryKey == null) throw new ArgumentNullException("primaryKey");
 			_primaryKey = primaryKey;
 		}
 
 		public SecondaryKey<S> AddSecondaryKey<S>(Func<T, S> selector, Func<T, bool> filter = null)
 		{
-			if(selector == null) throw new ArgumentNullException("selector");
 			lock(_padlock) {
 				SecondaryKey<S> key = new SecondaryKey<S>(selector, filter, _padlock);
 				foreach(T item in _items.Values) ((IIndex)key).Add(item);
@@ -117,7 +115,6 @@ namespace allalor.common.caching
 
 		public void Upsert(IEnumerable<T> items)
 		{
-			if(items == null) throw new ArgumentNullException("items");
 			lock(_padlock) {
 				foreach(T item in items) {
 					K key = _primaryKey(item);
