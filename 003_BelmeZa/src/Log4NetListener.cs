@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using log4net.Appender;
 using log4net.Core;
 
-namespace BelmeZa
-{
-    public enum LevelIndices
-    {
+namespace BelmeZa {
+    public enum LevelIndices {
         Debug,
         Info,
         Warn,
@@ -15,8 +13,7 @@ namespace BelmeZa
     }
 
     [Serializable]
-    public class StackFrameItem
-    {
+    public class StackFrameItem {
         public string ClassName { get; set; }
         public string MethodName { get; set; }
         public string FileName { get; set; }
@@ -27,8 +24,7 @@ namespace BelmeZa
     /// Where a log call was made, with the call stack above it.
     /// </summary>
     [Serializable]
-    public class LocationInfo : StackFrameItem
-    {
+    public class LocationInfo : StackFrameItem {
         public StackFrameItem[] StackFrames { get; set; }
     }
 
@@ -36,28 +32,23 @@ namespace BelmeZa
     /// A log4net appender that turns each logging event into a ConsolePlusEvent, keeps it in the
     /// history and raises it to the subscribers.
     /// </summary>
-    public class Log4NetListener : AppenderSkeleton
-    {
+    public class Log4NetListener : AppenderSkeleton {
         private static readonly List<ConsolePlusEvent> mHistory = new List<ConsolePlusEvent>();
         private static event Action<object, ConsolePlusEvent> mLoggingEvent;
 
-        public static void SubscribeToLoggingEvents(Action<object, ConsolePlusEvent> aHandler)
-        {
+        public static void SubscribeToLoggingEvents(Action<object, ConsolePlusEvent> aHandler) {
             mLoggingEvent += aHandler;
         }
 
-        public static void UnsubscribeFromLoggingEvents(Action<object, ConsolePlusEvent> aHandler)
-        {
+        public static void UnsubscribeFromLoggingEvents(Action<object, ConsolePlusEvent> aHandler) {
             mLoggingEvent -= aHandler;
         }
 
-        public static IEnumerable<ConsolePlusEvent> GetHistory()
-        {
+        public static IEnumerable<ConsolePlusEvent> GetHistory() {
             return mHistory.ToArray();
         }
 
-        protected override void Append(LoggingEvent aLoggingEvent)
-        {
+        protected override void Append(LoggingEvent aLoggingEvent) {
             ConsolePlusEvent logEvent = new ConsolePlusEvent();
             logEvent.LoggerName = aLoggingEvent.LoggerName;
             logEvent.RenderedMessage = aLoggingEvent.RenderedMessage;
@@ -76,14 +67,12 @@ namespace BelmeZa
 
             mHistory.Add(logEvent);
             Action<object, ConsolePlusEvent> handler = mLoggingEvent;
-            if (handler != null)
-            {
+            if (handler != null) {
                 handler(this, logEvent);
             }
         }
 
-        private static LevelIndices ToLevelIndex(Level aLevel)
-        {
+        private static LevelIndices ToLevelIndex(Level aLevel) {
             if (aLevel >= Level.Fatal) return LevelIndices.Fatal;
             if (aLevel >= Level.Error) return LevelIndices.Error;
             if (aLevel >= Level.Warn) return LevelIndices.Warn;
@@ -91,22 +80,17 @@ namespace BelmeZa
             return LevelIndices.Debug;
         }
 
-        private static LocationInfo ToLocationInfo(log4net.Core.LocationInfo aLocation)
-        {
-            if (aLocation == null)
-            {
+        private static LocationInfo ToLocationInfo(log4net.Core.LocationInfo aLocation) {
+            if (aLocation == null) {
                 return null;
             }
             List<StackFrameItem> frames = new List<StackFrameItem>();
-            if (aLocation.StackFrames != null)
-            {
-                foreach (log4net.Core.StackFrameItem frame in aLocation.StackFrames)
-                {
+            if (aLocation.StackFrames != null) {
+                foreach (log4net.Core.StackFrameItem frame in aLocation.StackFrames) {
                     frames.Add(new StackFrameItem { ClassName = frame.ClassName, MethodName = frame.Method.Name, FileName = frame.FileName, LineNumber = frame.LineNumber });
                 }
             }
-            return new LocationInfo
-            {
+            return new LocationInfo {
                 ClassName = aLocation.ClassName,
                 MethodName = aLocation.MethodName,
                 FileName = aLocation.FileName,

@@ -71,19 +71,31 @@ public class PlayerProfile : MonoSingleton<PlayerProfile>, ISavable
     public bool EnableNotification
     {
         get { return m_EnableNotification; }
-        set { m_EnableNotification = value; SaveManager.Instance.Save(this); }
+        set
+        {
+            m_EnableNotification = value;
+            SaveManager.Instance.Save(this);
+        }
     }
 
     public bool CanActivateNotifications
     {
         get { return m_CanActivateNotifications; }
-        set { m_CanActivateNotifications = value; SaveManager.Instance.Save(this); }
+        set
+        {
+            m_CanActivateNotifications = value;
+            SaveManager.Instance.Save(this);
+        }
     }
 
     public bool RecordAndShare
     {
         get { return m_RecordAndShare; }
-        set { m_RecordAndShare = value; SaveManager.Instance.Save(this); }
+        set
+        {
+            m_RecordAndShare = value;
+            SaveManager.Instance.Save(this);
+        }
     }
 
     public void CallSupportPage()

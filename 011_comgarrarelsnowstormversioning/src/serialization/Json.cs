@@ -4,10 +4,8 @@ using FullSerializer;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 
-namespace Snowstorm.Serialization.Json
-{
-	public static class JsonSerializationAssembly
-	{
+namespace Snowstorm.Serialization.Json {
+	public static class JsonSerializationAssembly {
 		private static readonly object _padlock = new object();
 
 		internal static JsonSerializerSettings Settings { get; private set; }
@@ -16,8 +14,7 @@ namespace Snowstorm.Serialization.Json
 		/// Sets up the serializer: keys named by [fsProperty], and members with a non-public setter
 		/// filled too.
 		/// </summary>
-		public static void Initialize()
-		{
+		public static void Initialize() {
 			lock(_padlock) {
 				if(Settings == null) {
 					Settings = new JsonSerializerSettings { ContractResolver = new FsPropertyResolver() };
@@ -25,10 +22,8 @@ namespace Snowstorm.Serialization.Json
 			}
 		}
 
-		private sealed class FsPropertyResolver : DefaultContractResolver
-		{
-			protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
-			{
+		private sealed class FsPropertyResolver : DefaultContractResolver {
+			protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization) {
 				JsonProperty property = base.CreateProperty(member, memberSerialization);
 				fsProperty attribute = member.GetCustomAttribute<fsProperty>(true);
 				if(attribute != null) {
@@ -41,15 +36,12 @@ namespace Snowstorm.Serialization.Json
 		}
 	}
 
-	public static class Json
-	{
-		public static T FromJson<T>(string json)
-		{
+	public static class Json {
+		public static T FromJson<T>(string json) {
 			return (T)FromJson(json, typeof(T));
 		}
 
-		public static object FromJson(string json, Type type)
-		{
+		public static object FromJson(string json, Type type) {
 			JsonSerializationAssembly.Initialize();
 			return JsonConvert.DeserializeObject(json, type, JsonSerializationAssembly.Settings);
 		}
