@@ -59,6 +59,7 @@ public class ConsoleTests : EngineTest
         ConsolePlusAlert.ActivateAlertError(false);
         Assert.False(ConsolePlusAlert.IsInstantiated);
         log.Error("after");
+        Assert.Null(((log4net.Util.OnlyOnceErrorHandler)listener.ErrorHandler).Exception);
     }
 
     [Fact]

@@ -211,6 +211,9 @@ public class OptionTests : EngineTest
         everyplay.OnContentAvailabilityChange += c => events.Add("content " + c);
         everyplay.OnRecordingStarted += () => events.Add("started");
         everyplay.OnRecordingStopped += () => events.Add("stopped");
+        Everyplay.HostUploadComplete(1);
+        Assert.Equal(new[] { "content False" }, events);
+        events.Clear();
 
         FieldInfo delay = typeof(EveryplayManager).GetField("m_DelayToReASK", BindingFlags.NonPublic | BindingFlags.Instance);
         delay.SetValue(everyplay, System.DateTime.MinValue);
