@@ -20,10 +20,6 @@ public static class Program
     {
         Application.persistentDataPath = System.IO.Path.Combine(AppContext.BaseDirectory, "persistent-data");
         Prefab<MainScreen>("Screens/MainScreen", "MainMenu");
-        Prefab<MainLevelSelector>("Screens/MainSelector", "MainMenu");
-        Prefab<UIScreen>("Screens/CreditsScreen", "MainMenu");
-        Prefab<GameUI>("Screens/GameUI", "Game");
-        Prefab<FadeTransition>("Screens/NormalTransition", "Transition");
         GameObject starBurst = new GameObject("UI_StarBurst");
         Resources.Register("FX/UI_StarBurst", starBurst);
         starBurst.AddComponent<ParticleSystem>();

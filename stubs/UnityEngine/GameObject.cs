@@ -1,6 +1,6 @@
 // Stand-in for the game engine (UnityEngine): game objects, components and behaviours, with the
 // lifecycle messages (Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, OnGUI)
-// found by name as the engine does.
+// found by name as the engine does; and the Camera and Gizmos.
 using System;
 using System.Collections;
 using System.Collections.Generic;
