@@ -1,8 +1,8 @@
 // Stand-in for the game engine (UnityEngine): the engine's serialization of components and assets.
 // Serialized fields are the public ones and those marked [SerializeField]; a serializable class or
 // list field is never null on a component; Instantiate copies serialized fields, and what is set on
-// the engine's own components, pointing references inside the copied hierarchy at the copies; a data asset is read from a JSON file,
-// fields by name, then OnAfterDeserialize.
+// the engine's own components, pointing references inside the copied hierarchy at the copies; a
+// data asset is read from a JSON file, fields by name, then OnAfterDeserialize.
 using System;
 using System.Collections;
 using System.Collections.Generic;
