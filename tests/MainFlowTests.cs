@@ -26,10 +26,10 @@ public class MainFlowTests : EngineTest
             {
                 GameUI gameUI = prefab.AddComponent<GameUI>();
                 gameUI.m_Layer = "Game";
-                gameUI.m_Hud = Child(prefab, "Hud");
-                gameUI.m_FairyHud = Child(prefab, "Fairy").AddComponent<FairyHud>();
-                gameUI.m_FairyHud.m_PowerupFeedback = Child(gameUI.m_FairyHud.gameObject, "Feedback");
-                Child(prefab, "Upgrades").AddComponent<UpgradeScreen>();
+                gameUI.m_Hud = ObjectiveScreenTests.Child<UIWidget>(prefab, "Hud").gameObject;
+                gameUI.m_FairyHud = ObjectiveScreenTests.Child<FairyHud>(prefab, "Fairy");
+                gameUI.m_FairyHud.m_PowerupFeedback = ObjectiveScreenTests.Child<UIWidget>(gameUI.m_FairyHud.gameObject, "Feedback").gameObject;
+                ObjectiveScreenTests.Child<UpgradeScreen>(prefab, "Upgrades");
                 gameUI.m_ScreenCameras = new[] { prefab.AddComponent<Camera>() };
                 gameUI.m_ScreenCameras[0].fieldOfView = 90f;
             }
@@ -40,13 +40,6 @@ public class MainFlowTests : EngineTest
         GameObject language = new GameObject("LanguagePopup");
         Resources.Register(ScreenManagerMobs.LANGUAGE_POPUP_PATH, language);
         language.AddComponent<UIScreen>().m_Layer = "Popup";
-    }
-
-    static GameObject Child(GameObject aParent, string aName)
-    {
-        GameObject child = new GameObject(aName);
-        child.transform.SetParent(aParent.transform, false);
-        return child;
     }
 
     static UIScreen Shown(EScreen aScreen) { return ScreenManager.Instance.GetScreen(ScreenEnumMapper.Value[aScreen]); }

@@ -6,7 +6,7 @@ using Xunit;
 
 public class ObjectiveScreenTests : EngineTest
 {
-    static T Child<T>(GameObject aParent, string aName) where T : Component
+    internal static T Child<T>(GameObject aParent, string aName) where T : Component
     {
         GameObject child = new GameObject(aName);
         child.transform.SetParent(aParent.transform, false);
