@@ -133,8 +133,10 @@ public class VersioningTests : IDisposable
             Item("c", "c.json", "Unknown.Class"),
             Item("d", "d.json", typeof(MobTemplate).FullName, aArchived: true),
             Item("e", "e.json", typeof(MobTemplate).FullName),
-            Item("f", "f.json", typeof(MobTemplate).FullName, "FILE"));
+            Item("f", "f.json", typeof(MobTemplate).FullName, "FILE"),
+            Item("g", "g.json", typeof(BossTemplate).FullName));
         foreach (string name in new[] { "a", "b", "c", "d" }) loader.m_Json["data/" + name + ".json"] = "{\"id\":\"" + name + "\",\"hp\":7}";
+        loader.m_Json["data/g.json"] = "{ not json";
         loader.m_Hold = true;
 
         List<string> loaded = new List<string>();
@@ -145,11 +147,11 @@ public class VersioningTests : IDisposable
         Assert.Equal(2, state.Loading);
         while (loader.m_Held.Count > 0) loader.m_Held.Dequeue()();
 
-        Assert.Equal(new[] { "data/a.json@1", "data/b.json@1", "data/c.json@1", "data/e.json@1" }, loader.m_Asked.Skip(1).OrderBy(p => p));
-        Assert.Equal(new[] { "a:False", "b:True", "c:False", "e:False" }, loaded.OrderBy(l => l));
+        Assert.Equal(new[] { "data/a.json@1", "data/b.json@1", "data/c.json@1", "data/e.json@1", "data/g.json@1" }, loader.m_Asked.Skip(1).OrderBy(p => p));
+        Assert.Equal(new[] { "a:False", "b:True", "c:False", "e:False", "g:False" }, loaded.OrderBy(l => l));
         Assert.Equal(1, completions);
         Assert.True(state.IsComplete);
-        Assert.Equal(3, state.Failed);
+        Assert.Equal(4, state.Failed);
         Assert.False(state.Success);
 
         loader.m_Hold = false;

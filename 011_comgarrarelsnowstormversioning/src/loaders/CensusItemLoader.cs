@@ -213,7 +213,7 @@ namespace com.garrarel.snowstorm.versioning.loaders {
 
 			LoadImpl(jsonLoader, toLoad, loadedItem => {
 
-				// A null result, whether from an empty response, an unknown type or a failed cast,
+				// A null result, whether from an empty response, an unknown type, unreadable JSON or a failed cast,
 				// is counted as a failure.
 				bool success = loadedItem != null;
 
@@ -248,15 +248,18 @@ namespace com.garrarel.snowstorm.versioning.loaders {
 					return;
 				}
 
+				// Only the deserialization is guarded: a failed one counts as a failed load, while an
+				// exception from the completion callback is not taken for one.
+				TLoadedItem loadedItem = default(TLoadedItem);
 				try {
-					TLoadedItem loadedItem = (TLoadedItem)Json.FromJson(json, loadType);
-					
-					itemLoadComplete(loadedItem);
+					loadedItem = (TLoadedItem)Json.FromJson(json, loadType);
 				} catch(InvalidCastException) {
 					Log.Error("Failed to cast loaded template for census item '{0}' from '{1}' to '{2}'.", item, loadType, typeof(TLoadedItem));
-					
-					itemLoadComplete(default(TLoadedItem));
+				} catch(Exception e) {
+					Log.Error("Failed to deserialize census item '{0}' as '{1}': {2}", item, loadType, e.Message);
 				}
+
+				itemLoadComplete(loadedItem);
 			});
 		}
 	}
