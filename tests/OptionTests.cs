@@ -240,13 +240,15 @@ public class OptionTests : EngineTest
         Everyplay.HostReady(true);
         Assert.True(everyplay.FetchedSupportedDevices);
         everyplay.StartRecording();
-        Assert.True(everyplay.IsRecording() && everyplay.CanShare);
+        Assert.True(everyplay.IsRecording());
+        Assert.False(everyplay.CanShare);
         Everyplay.HostReady(false);
         Assert.False(everyplay.IsRecording());
+        Assert.True(everyplay.CanShare);
         Everyplay.HostUploadComplete(7);
         Assert.False(everyplay.CanShare);
         everyplay.ShowSharingModal();
         Assert.Equal(1, Everyplay.HostSharingModalsShown);
-        Assert.Equal(new[] { "support True", "started", "content True", "stopped", "content False" }, events);
+        Assert.Equal(new[] { "support True", "started", "stopped", "content True", "content False" }, events);
     }
 }

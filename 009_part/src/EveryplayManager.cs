@@ -118,6 +118,8 @@ public class EveryplayManager : MonoSingleton<EveryplayManager>
             {
                 if (m_DelayToReASK < DateTime.Now && m_RemainingTimesToCheckEveryplay > 0)
                 {
+                    m_RemainingTimesToCheckEveryplay--;
+                    m_DelayToReASK = DateTime.Now + TimeSpan.FromMinutes(1.0);
                     m_IsDeviceSupported = Everyplay.IsRecordingSupported();
                 }
                 if (m_IsDeviceSupported)
@@ -138,17 +140,15 @@ public class EveryplayManager : MonoSingleton<EveryplayManager>
 
     private void OnRecordingStartedInternal()
     {
-        // A started recording already counts as shareable content; only a completed upload clears
-        // it.
-        m_HasContentToShare = true;
         PublishEvent(OnRecordingStarted);
-        PublishEvent(OnContentAvailabilityChange, true);
     }
 
     private void OnRecordingStoppedInternal()
     {
+        // A stopped recording counts as shareable content; only a completed upload clears it.
         m_HasContentToShare = true;
         PublishEvent(OnRecordingStopped);
+        PublishEvent(OnContentAvailabilityChange, true);
     }
 
     private void OnUploadCompletedInternal(int a_VideoId)
