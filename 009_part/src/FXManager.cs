@@ -29,6 +29,7 @@ public class FXManager : MonoSingleton<FXManager>, IManager
 
 	private System.Collections.Generic.Dictionary<FXInfo, DynamicCyclingPool> m_CyclingPoolByFXInfo;
 
+	[SerializeField]
 	private ParticleSystem m_FireBurstFX;
 
 	public bool Initialized => m_Initialized;

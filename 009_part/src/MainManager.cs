@@ -296,10 +296,8 @@ public class MainManager : MonoSingleton<MainManager>
 
     protected override void OnDestroy()
     {
-        if (MonoSingleton<ScreenManagerMobs>.IsInstantiated)
-        {
-            ScreenManager.OnScreenDestroyed -= ScreenManager_OnScreenDestroyed;
-        }
+        // The screen manager's event is static, so it outlives the screen manager itself.
+        ScreenManager.OnScreenDestroyed -= ScreenManager_OnScreenDestroyed;
 
 		m_Initialized = false;
 

@@ -142,25 +142,25 @@ public class OptionScreen : UIScreen
 
     private void RefreshToggleSwitch()
     {
-        ToggleSwitch(m_Music, PlayerProfile.Instance.MusicEnabled);
-        ToggleSwitch(m_SFX, PlayerProfile.Instance.SFXEnabled);
-        ToggleSwitch(m_Notification, PlayerProfile.Instance.EnableNotification);
-        ToggleSwitch(m_RecordAndShare, PlayerProfile.Instance.RecordAndShare);
+        ToggleSwitch(m_Music, PlayerProfile.Instance.MusicEnabled, false);
+        ToggleSwitch(m_SFX, PlayerProfile.Instance.SFXEnabled, false);
+        ToggleSwitch(m_Notification, PlayerProfile.Instance.EnableNotification, false);
+        ToggleSwitch(m_RecordAndShare, PlayerProfile.Instance.RecordAndShare, false);
         if (PlayerProfile.Instance.Quality == PlayerProfile.MobQuality.HIGH)
         {
-            ToggleSwitch(m_Quality, true);
+            ToggleSwitch(m_Quality, true, false);
         }
         else
         {
-            ToggleSwitch(m_Quality, false);
+            ToggleSwitch(m_Quality, false, false);
         }
     }
 
     /// <summary>
     /// Every sprite state of the button is set so the toggle cannot flicker back to the old image
-    /// on hover or press.
+    /// on hover or press. The toggle sound plays for a tap, not for a refresh.
     /// </summary>
-    private void ToggleSwitch(GameObject aVisual, bool aOn)
+    private void ToggleSwitch(GameObject aVisual, bool aOn, bool aPlaySound = true)
     {
         if (aOn)
         {
@@ -168,8 +168,7 @@ public class OptionScreen : UIScreen
             aVisual.GetComponent<UIButtonMob>().normalSprite = TOGGLE_ON_ID;
             aVisual.GetComponent<UIButtonMob>().hoverSprite = TOGGLE_ON_ID;
             aVisual.GetComponent<UIButtonMob>().pressedSprite = TOGGLE_ON_ID;
-            // The toggle sound also plays on every refresh, including when the screen is shown.
-            AudioController.Play(activateSound);
+            if (aPlaySound) AudioController.Play(activateSound);
         }
         else
         {
@@ -177,7 +176,7 @@ public class OptionScreen : UIScreen
             aVisual.GetComponent<UIButtonMob>().normalSprite = TOGGLE_OFF_ID;
             aVisual.GetComponent<UIButtonMob>().hoverSprite = TOGGLE_OFF_ID;
             aVisual.GetComponent<UIButtonMob>().pressedSprite = TOGGLE_OFF_ID;
-            AudioController.Play(deactivateSound);
+            if (aPlaySound) AudioController.Play(deactivateSound);
         }
         aVisual.GetComponent<UISprite>().MarkAsChanged();
     }
@@ -477,7 +476,7 @@ public class OptionScreen : UIScreen
         {
             m_OnOpenOrCloseAScreen.Invoke(OptionButton.CREDITS);
             ScreenManagerMobs.Instance.ShowScreen(ScreenEnumMapper.Value[EScreen.CreditsScreen]);
-            m_CancelRetryAuth = false;
+            m_CancelRetryAuth = true;
         }
     }
 
