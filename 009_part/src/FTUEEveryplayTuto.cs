@@ -48,7 +48,8 @@ public class FTUEEveryplayTuto : FTUEBaseStep, FTUE
 	
 	/// <summary>
 	/// Writes seven booleans in a fixed order that Load relies on. m_OpenMenuPointed and
-	/// m_TryShowLastStep are not persisted, so after a reload both start false.
+	/// m_TryShowLastStep are not persisted: Load sets m_OpenMenuPointed back from
+	/// m_OptionsOpenedAndClosed, and m_TryShowLastStep starts false.
 	/// </summary>
 	public void Save(BinaryWriter aWriter)
 	{
@@ -79,6 +80,8 @@ public class FTUEEveryplayTuto : FTUEBaseStep, FTUE
 			m_ShareStarted = aReader.ReadBoolean();
 			m_IsCompleted = aReader.ReadBoolean();			
 			m_OptionsOpenedAndClosed =  aReader.ReadBoolean();
+			// The menu was pointed at before the options could be opened and closed.
+			m_OpenMenuPointed = m_OptionsOpenedAndClosed;
 		}
 	}
 	
@@ -408,12 +411,15 @@ public class FTUEEveryplayTuto : FTUEBaseStep, FTUE
 	}
 	
 	/// <summary>
-	/// Complete runs first so the step counts as done even if stopping the recording raises the
-	/// RecordingStopped event again.
+	/// Complete runs first so the step counts as done. The handlers are removed before the recording
+	/// stops, so stopping it does not come back here, and later recordings are left alone.
 	/// </summary>
 	private void StopTeachToRecord()
 	{
 		Complete();		
+		Everyplay.RecordingStopped -= StopTeachToRecord;
+		GameManager.Instance.m_PlayerQuitEvent.Unregister(this.StopTeachToRecord);
+		PrestigeManager.PrePrestigeResetEvent.Unregister(this.StopTeachToRecord);
 		m_TryShowLastStep = false;
 		Everyplay.StopRecording();	
 	}

@@ -22,9 +22,6 @@ public class FTUEInterractionTuto
         }
         else
         {
-            // Completion is saved before the hint appears, so the tutorial counts as done even if
-            // the player never touches the object.
-            SaveCompleted();
             m_TargetingObj.m_OnBtnRelease += Complete;
             SpawnManager.Instance.OnStateDestroyObjects.Register( Complete );
             FingerScreenInfo tInfo = new FingerScreenInfo( m_TargetingObj.m_InterractionType, Camera.main, aInterractiveObject.transform, -45 );

@@ -62,8 +62,8 @@ public class FTUEPlanet1Face4 : FTUEBaseStep, FTUE
             BelmeZa.MonoSingleton<SpawnManager>.Instance.OnWavesStarted.Register(OnSpawnStarted, this);
             m_IsRegistered = true;
 
-            // Checked after subscribing, so Complete can unsubscribe at once. Both numbers must
-            // reach their threshold: planet 2 face 3 does not count as passed.
+            // Checked after subscribing, so Complete can unsubscribe at once. Any face of a later
+            // planet counts as passed: planet 2 face 3 is past planet 1 face 4.
             CheckPassedFace();
         }
     }
@@ -86,8 +86,8 @@ public class FTUEPlanet1Face4 : FTUEBaseStep, FTUE
     void CheckPassedFace()
     {
         PlayerProgression playerProgression = BelmeZa.MonoSingleton<LevelManager>.Instance.PlayerProgression;
-        if (playerProgression.m_PlanetNumber >= PLANET_NUMBER
-            && playerProgression.m_FaceNumber >= FACE_NUMBER)
+        if (playerProgression.m_PlanetNumber > PLANET_NUMBER
+            || (playerProgression.m_PlanetNumber == PLANET_NUMBER && playerProgression.m_FaceNumber >= FACE_NUMBER))
         {
             Complete();
         }

@@ -23,14 +23,14 @@ public class MarketingEventManager : MonoSingleton<MarketingEventManager>
 {
 	#region Properties
 	/// <summary>
-	/// m_ActiveEvents and m_ActiveAvailability are appended together in AddEvent, so index i in one
-	/// matches index i in the other until RemoveEvent clears only the availabilities.
+	/// m_ActiveEvents and m_ActiveAvailability are appended together in AddEvent and removed
+	/// together in RemoveEvent, so index i in one matches index i in the other.
 	/// </summary>
 	private List<EventTemplate> m_ActiveEvents;
 	private List<AvailabilityTemplate> m_ActiveAvailability;
 	/// <summary>
-	/// Ids of templates included in any active event. UpdateTargetsActivated only ever adds to it;
-	/// it is emptied only by Reset, so ids from removed events stay until then.
+	/// Ids of templates included in any active event, rebuilt by UpdateTargetsActivated from the
+	/// active events.
 	/// </summary>
 	private HashSet<string> m_IdsInActiveEvent;
 
@@ -180,10 +180,13 @@ public class MarketingEventManager : MonoSingleton<MarketingEventManager>
 
     public void RemoveEvent(EventTemplate aEvent)
     {
-        m_ActiveEvents.Remove(aEvent);
-        // Clears every availability, not only the one paired with aEvent.
-        m_ActiveAvailability.Clear();
-        // The removed event's ids stay in the set, so the theme may not change here.
+        // Removes only the availability paired with aEvent.
+        int index = m_ActiveEvents.IndexOf(aEvent);
+        if (index >= 0)
+        {
+            m_ActiveEvents.RemoveAt(index);
+            m_ActiveAvailability.RemoveAt(index);
+        }
         UpdateTargetsActivated();
 
         UpdateTheme();
@@ -191,6 +194,7 @@ public class MarketingEventManager : MonoSingleton<MarketingEventManager>
 
     public void UpdateTargetsActivated()
     {
+        m_IdsInActiveEvent.Clear();
         foreach (EventTemplate ev in m_ActiveEvents)
         {
             ev.includedTemplates.ForEach(toAdd =>
@@ -249,8 +253,7 @@ public class MarketingEventManager : MonoSingleton<MarketingEventManager>
     }
     
     /// <summary>
-    /// Clears the ids and events and returns to the default theme. m_ActiveAvailability is left as
-    /// it is.
+    /// Clears the ids, events and their availabilities and returns to the default theme.
     /// </summary>
     public void Reset()
     {
@@ -258,5 +261,6 @@ public class MarketingEventManager : MonoSingleton<MarketingEventManager>
 
         m_ActiveTheme = EGameTheme.DEFAULT;
         m_ActiveEvents.Clear();
+        m_ActiveAvailability.Clear();
     }
 }
