@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -438,6 +439,7 @@ namespace BelmeZa
 
             if (m_DownloadCompletedState.Error != null)
             {
+                m_Request.Dispose();
                 LogAssetBundleError(AssetBundleError.DownloadFailed, bundleUrl,
                                     m_DownloadCompletedState.Error.ToString());
 
@@ -447,7 +449,7 @@ namespace BelmeZa
                 yield break;
             }
 
-            // m_Request is disposed only on success; on an error it is left undisposed.
+            // m_Request is disposed on success here, and on an error above.
             m_Request.Dispose();
 
             if (m_DownloadCompletedState.Data == null)
@@ -565,11 +567,6 @@ namespace BelmeZa
                 string bundleUrl = urlPath + "/V" + bundle.Value.m_Version + "/" + bundle.Value.m_Path;
                 string savingLocation = fullpath;
 
-                if (bundle.Value.m_LinkedToStreamedScene)
-                {
-                    bundleUrl = bundleUrl.Replace(".assetbundle", ".unity3d");
-                }
-
                 ParallelDownload parallelDownload = new ParallelDownload();
 
                 parallelDownload.m_DownloadClient = CreateAndStartDownloadClient(bundleUrl, savingLocation, progressCallback, parallelDownload);
@@ -593,6 +590,8 @@ namespace BelmeZa
                     // This call starts nothing and stops nothing; CheckParallelDownload ends by
                     // itself once m_UpdateFailed is set.
                     StopCoroutine(CheckParallelDownload());
+                    // No further download is started once one has failed.
+                    break;
                 }
                 if (bundle.Value.m_LinkedToStreamedScene)
                 {
@@ -888,8 +887,10 @@ namespace BelmeZa
         private void UpdateResourcesInfos(string aBundleKey, BundleInfos aBundleInfo)
         {
             List<RData> currentRDatas;
-            // m_ExistingResourcesLookup is null after a finalize; TryGetValue would then throw, so
-            // it must be rebuilt by a load first.
+            // m_ExistingResourcesLookup is dropped after a finalize; it is rebuilt here from the
+            // resource index, as a load builds it.
+            if (m_ExistingResourcesLookup == null)
+                m_ExistingResourcesLookup = m_ResourcesInfos.GroupBy(r => r.Value).ToDictionary(g => g.Key, g => g.Select(r => r.Key).ToList());
             if (!m_ExistingResourcesLookup.TryGetValue(aBundleKey, out currentRDatas))
             {
                 currentRDatas = new List<RData>();
@@ -1051,7 +1052,8 @@ namespace BelmeZa
 
         public Coroutine LoadBundle(List<RData> aData)
         {
-            m_OldUpdateWayContent = m_OldUpdateWayContent == null ? new AssetbundleUpdateContent() : m_OldUpdateWayContent;
+            // Without a config check, the update keeps the current bundle version.
+            m_OldUpdateWayContent = m_OldUpdateWayContent == null ? new AssetbundleUpdateContent { m_BundleVersionToUpdate = m_BundleVersion } : m_OldUpdateWayContent;
 
             foreach(RData rdata in aData) 
             {
@@ -1060,9 +1062,8 @@ namespace BelmeZa
                     string assetBundleKey = m_ResourcesInfos[rdata];
                     if(assetBundleKey.EndsWith(STREAMED_SCENE_TAG))
                     {
-                        // String.Remove returns a new string and its result is not stored, so
-                        // assetBundleKey is not changed by this line.
-                        assetBundleKey.Remove(assetBundleKey.Length - STREAMED_SCENE_TAG.Length);
+                        // A streamed scene's resource is loaded through its main bundle's entry.
+                        assetBundleKey = assetBundleKey.Remove(assetBundleKey.Length - STREAMED_SCENE_TAG.Length);
                     }
                     BundleInfos bundleInfos = m_BundlesInfo[assetBundleKey];
                     if(!bundleInfos.Valid && !m_OldUpdateWayContent.m_BundlesInfoToUpdate.ContainsKey(assetBundleKey))
@@ -1116,9 +1117,9 @@ namespace BelmeZa
         {
             foreach (var bundle in aUpdateContent.m_BundlesInfoToUpdate)
             {
-                // Only entries still invalid are finalized; m_BundlesInfo must already hold the
-                // key, otherwise the indexer throws.
-                if(!m_BundlesInfo[bundle.Key].Valid)
+                // Only entries still invalid, or not yet in m_BundlesInfo, are finalized.
+                BundleInfos current;
+                if(!m_BundlesInfo.TryGetValue(bundle.Key, out current) || !current.Valid)
                 {
                     UpdateResourcesInfos(bundle.Key, bundle.Value);
 
@@ -1363,10 +1364,11 @@ namespace BelmeZa
 
             yield return bundle;
 
-            // On error the bundle is not closed, so its open count stays raised.
-            if (!(string.IsNullOrEmpty(bundle.error) && bundle.isDone))
+            // On error the bundle is closed again, so its open count goes back down.
+            if (bundle == null || !(string.IsNullOrEmpty(bundle.error) && bundle.isDone))
             {
-                m_Logger.LogError("LoadStreamedLevel : Unable to load the corresponding streamed scene : " + bundle.error);
+                m_Logger.LogError("LoadStreamedLevel : Unable to load the corresponding streamed scene : " + (bundle == null ? "not available" : bundle.error));
+                CloseBundle(m_ResourcesInfos[aStreamedName] + STREAMED_SCENE_TAG);
             }
             else
             {
@@ -1422,9 +1424,10 @@ namespace BelmeZa
                         bool shouldWeGetThis = ShouldWeGetThisBundle(bundleKeyName);
                         if (shouldWeGetThis)
                         {
-                            // m_BundlesInfo is indexed directly, so a bundle in the remote config
-                            // that has no local entry throws here.
-                            if (!Application.isWebPlayer && m_BundlesInfo[bundleKeyName].m_Version == bundle.m_Version && !string.IsNullOrEmpty(bundle.m_MD5))
+                            // A bundle of the remote config with no local entry has no local
+                            // file of its version to check.
+                            BundleInfos local;
+                            if (!Application.isWebPlayer && m_BundlesInfo.TryGetValue(bundleKeyName, out local) && local.m_Version == bundle.m_Version && !string.IsNullOrEmpty(bundle.m_MD5))
                             {
                                 string fullpath = m_DirectoryOutput + "/" + bundle.m_Path.Replace("/", "_");
                                 if (!MD5Hash.CompareHashToFile(bundle.m_MD5, fullpath))
@@ -1477,9 +1480,9 @@ namespace BelmeZa
 
                 foreach (BundleInfos bundle in aBundleList)
                 {
-                    // A bundle linked to a streamed scene counts only the scene size, while the
-                    // download adds both sizes to progress.
-                    TotalDownload += bundle.m_LinkedToStreamedScene ? bundle.m_StreamedSceneSize : bundle.m_Size;
+                    // A bundle linked to a streamed scene counts both sizes, as the download adds
+                    // both to progress.
+                    TotalDownload += bundle.m_LinkedToStreamedScene ? bundle.m_Size + bundle.m_StreamedSceneSize : bundle.m_Size;
                 }
                 CurrentProgress = 0;
             }
