@@ -213,8 +213,8 @@ namespace com.garrarel.snowstorm.versioning.loaders {
 
 			LoadImpl(jsonLoader, toLoad, loadedItem => {
 
-				// A null result, whether from an empty response, an unknown type, unreadable JSON or a failed cast,
-				// is counted as a failure.
+				// A null result, whether from an empty response, an unknown type, unreadable JSON or a
+				// failed cast, is counted as a failure.
 				bool success = loadedItem != null;
 
 				bool loadNext = state.LoadComplete(success, toLoad, loadedItem);
