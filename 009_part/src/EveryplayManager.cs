@@ -116,13 +116,8 @@ public class EveryplayManager : MonoSingleton<EveryplayManager>
             m_DeviceListFetched = true;
             if (!m_IsDeviceSupported)
             {
-                if (m_DelayToReASK < DateTime.Now && m_RemainingTimesToCheckEveryplay > 0)
-                {
-                    m_RemainingTimesToCheckEveryplay--;
-                    m_DelayToReASK = DateTime.Now + TimeSpan.FromMinutes(1.0);
-                    m_IsDeviceSupported = Everyplay.IsRecordingSupported();
-                }
-                if (m_IsDeviceSupported)
+                // The property re-asks within its own delay and count limits.
+                if (IsDeviceSupported)
                 {
                     PublishEvent(OnDeviceSupportChanged, true);
                 }
