@@ -1,17 +1,14 @@
 using allalor.common.caching;
 using FullSerializer;
 using System;
-using __FRPAT = allalor.common.patterns;
-using __FRREG = allalor.common.typeregistry;
-using __FSZ = com.garrarel.snowstorm.versioning;
-using __FSZAT = com.garrarel.snowstorm.template.attribute;
+using com.garrarel.snowstorm.template.attribute;
 
 namespace com.garrarel.snowstorm.template
 {
 	/// <summary>
 	/// The attribute is inherited, so every concrete template subclass carries it.
 	/// </summary>
-	[__FSZAT::TemplateComponentAttribute]
+	[TemplateComponentAttribute]
 	public abstract class Template
 	{
 		/// <summary>

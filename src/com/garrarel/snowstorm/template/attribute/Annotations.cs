@@ -1,5 +1,5 @@
 using System;
-using __RFM = allalor.common.typeregistry;
+using allalor.common.typeregistry;
 
 namespace com.garrarel.snowstorm.template.attribute
 {
@@ -8,7 +8,7 @@ namespace com.garrarel.snowstorm.template.attribute
 	/// from a marked class also counts as marked.
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
-	public sealed class TemplateComponentAttribute : __RFM::RemoteClassAttribute
+	public sealed class TemplateComponentAttribute : RemoteClassAttribute
 	{
 		public TemplateComponentAttribute() : base() { }
 	}
