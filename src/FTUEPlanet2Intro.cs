@@ -75,7 +75,7 @@ public class FTUEPlanet2Intro : FTUEBaseStep, FTUE
         {
             m_Texts = textsBubble,
             m_Position = TextBubblePosition.Top,
-            m_OnClose = (txxtBubInfClose) =>
+            m_OnClose = (bubbleInfo) =>
             {
                 BelmeZa.MonoSingleton<GameManager>.Instance.Paused(false, "FTUE_BOSS_DEAD");
             }

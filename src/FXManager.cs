@@ -115,11 +115,11 @@ public class FXManager : MonoSingleton<FXManager>, IManager
 
 	private void RefreshDynamicPoolCap()
 	{
-		bool flag = MonoSingleton<PlayerProfile>.Instance.Quality == PlayerProfile.MobQuality.HIGH;
+		bool isHighQuality = MonoSingleton<PlayerProfile>.Instance.Quality == PlayerProfile.MobQuality.HIGH;
 		foreach (System.Collections.Generic.KeyValuePair<FXInfo, DynamicCyclingPool> item in m_CyclingPoolByFXInfo)
 		{
 			// Example: m_MaxCount 8, m_MinCount 3 gives a cap of 8 on HIGH and 3 otherwise.
-			m_CyclingPoolByFXInfo[item.Key].CurrentCap = flag ? item.Key.m_MaxCount : item.Key.m_MinCount;
+			m_CyclingPoolByFXInfo[item.Key].CurrentCap = isHighQuality ? item.Key.m_MaxCount : item.Key.m_MinCount;
 		}
 	}
 

@@ -315,7 +315,7 @@ public class ObjectiveCompleteScreen : UIScreen
 	private void ShowNormalTip()
     {
 		int focusPlanet = -1;
-		ObjectiveScreenTips obst;
+		ObjectiveScreenTips tip;
 
 		int slot = 1;
 
@@ -352,8 +352,8 @@ public class ObjectiveCompleteScreen : UIScreen
 			// Unity's integer Random.Range excludes the upper bound, so the index is always valid
 			// while the list is non-empty.
 			int randomIndex = UnityEngine.Random.Range(0, availableTips.Count);
-			obst = availableTips[randomIndex];
-			success = ExecuteTip(obst, slot);
+			tip = availableTips[randomIndex];
+			success = ExecuteTip(tip, slot);
 				
 			if (!success)
 			{
@@ -689,7 +689,7 @@ public class ObjectiveCompleteScreen : UIScreen
 	// global methods
 	private ECurveId GetBestUnlockablePowerup()
 	{
-		ECurveId bestBarupGo = ECurveId.INVALID_ALL;
+		ECurveId bestPowerup = ECurveId.INVALID_ALL;
 
 		// get all powerups which are not unlocked
 		List<ECurveId> lockedPowerUpList = MonoSingleton<PowerUpsManager>.Instance.GetLockedPowerUps();
@@ -711,11 +711,11 @@ public class ObjectiveCompleteScreen : UIScreen
 			// get the cheapest one
 			if(lockedPowerUpList.Count>=2)
 			{
-				bestBarupGo = GetCheapestUnlockFromList(lockedPowerUpList);
+				bestPowerup = GetCheapestUnlockFromList(lockedPowerUpList);
 			}
 			else if( lockedPowerUpList.Count==1)
 			{
-				bestBarupGo = lockedPowerUpList[0];
+				bestPowerup = lockedPowerUpList[0];
 			}
 			else
 			{
@@ -723,13 +723,13 @@ public class ObjectiveCompleteScreen : UIScreen
 			}
 		}
 
-		return bestBarupGo;
+		return bestPowerup;
 	}
 
 
 	private ECurveId GetBestUpgradablePowerup(bool aBossSpecific)
 	{
-		ECurveId bestBarupGo = ECurveId.INVALID_ALL;
+		ECurveId bestPowerup = ECurveId.INVALID_ALL;
 		
 		// get all powerups which are unlocked
 		List<ECurveId> upgradablePowerupList = MonoSingleton<PowerUpsManager>.Instance.GetUnlockedPowerUps();
@@ -757,11 +757,11 @@ public class ObjectiveCompleteScreen : UIScreen
 			// get the cheapest one
 			if(upgradablePowerupList.Count>=2)
 			{
-				bestBarupGo = GetCheapestUpgradeFromList(upgradablePowerupList);
+				bestPowerup = GetCheapestUpgradeFromList(upgradablePowerupList);
 			}
 			else if( upgradablePowerupList.Count==1)
 			{
-				bestBarupGo = upgradablePowerupList[0];
+				bestPowerup = upgradablePowerupList[0];
 			}
 			else
 			{
@@ -769,13 +769,13 @@ public class ObjectiveCompleteScreen : UIScreen
 			}
 		}
 
-		return bestBarupGo;
+		return bestPowerup;
 	}
 
 
 	private ECurveId GetBestUpgradableMonster()
 	{
-		ECurveId foundbestMonsterGo = ECurveId.INVALID_ALL;
+		ECurveId bestMonster = ECurveId.INVALID_ALL;
 		
 		// get all monsters that can be upgraded
 		List<UpgradableConfig> upgradableMonsterList = MonoSingleton<UpgradeManager>.Instance.GetMonsterConfigs();
@@ -795,11 +795,11 @@ public class ObjectiveCompleteScreen : UIScreen
 			// get the cheapest one
 			if(upgradableMonsterCurveList.Count>=2)
 			{
-				foundbestMonsterGo = GetCheapestUpgradeFromList(upgradableMonsterCurveList);
+				bestMonster = GetCheapestUpgradeFromList(upgradableMonsterCurveList);
 			}
 			else if( upgradableMonsterCurveList.Count==1)
 			{
-				foundbestMonsterGo = upgradableMonsterCurveList[0];
+				bestMonster = upgradableMonsterCurveList[0];
 			}
 			else
 			{
@@ -808,7 +808,7 @@ public class ObjectiveCompleteScreen : UIScreen
 			
 		}	
 
-		return foundbestMonsterGo;
+		return bestMonster;
 	}
 
 
