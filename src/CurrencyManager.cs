@@ -119,9 +119,7 @@ public class CurrencyManager : MonoSingleton<CurrencyManager>, ISavable
 
     public string OnLoadToCloud()
     {
-        string l_SavedGuid = string.Empty;
-
-        return l_SavedGuid;
+        return string.Empty;
     }
 
     /// <summary>

@@ -43,9 +43,7 @@ public class EndlessDataCenter : MonoSingleton<EndlessDataCenter>, ISavable
 
     public string OnLoadToCloud()
     {
-        string l_SavedGuid = string.Empty;
-
-        return l_SavedGuid;
+        return string.Empty;
     }
 
     /// <summary>

@@ -21,13 +21,13 @@ public class FXManager : MonoSingleton<FXManager>, IManager
 		public bool destroyed;
 	}
 
-	private System.Collections.Generic.Dictionary<GameObject, FXData> mAllFXs;
+	private Dictionary<GameObject, FXData> mAllFXs;
 
 	private bool m_Initialized;
 
 	private PoolGroup m_PoolGroup;
 
-	private System.Collections.Generic.Dictionary<FXInfo, DynamicCyclingPool> m_CyclingPoolByFXInfo;
+	private Dictionary<FXInfo, DynamicCyclingPool> m_CyclingPoolByFXInfo;
 
 	[SerializeField]
 	private ParticleSystem m_FireBurstFX;
@@ -42,19 +42,18 @@ public class FXManager : MonoSingleton<FXManager>, IManager
 
 	public void InitManager()
 	{
-		mAllFXs = new System.Collections.Generic.Dictionary<GameObject, FXData>();
+		mAllFXs = new Dictionary<GameObject, FXData>();
 		
 		m_PoolGroup = MonoSingleton<PoolManager>.Instance.GetPoolGroup(EPoolGroup.FX.ToString());
 		// The pool group outlives the level, and so do its pools: a later InitManager keeps them here.
-		if (m_CyclingPoolByFXInfo == null) m_CyclingPoolByFXInfo = new System.Collections.Generic.Dictionary<FXInfo, DynamicCyclingPool>();
+		if (m_CyclingPoolByFXInfo == null) m_CyclingPoolByFXInfo = new Dictionary<FXInfo, DynamicCyclingPool>();
 		EFX[] array = Enum.GetValues(typeof(EFX)) as EFX[];
-		EFX[] res = array;
-		for (int i = 0; i < res.Length; i++)
+		for (int i = 0; i < array.Length; i++)
 		{
 			// Value 0 of the enum is skipped, since SpawnFX treats EFX.None as "no effect".
-			if (res[i] != 0)
+			if (array[i] != 0)
 			{
-				FXInfo fXInfo = FXEnumMapper.Value[res[i]];
+				FXInfo fXInfo = FXEnumMapper.Value[array[i]];
 				// Entries without a resource name or path get no pool, and a resource already
 				// pooled is not added twice.
 				if (fXInfo != null && fXInfo.m_FXRData != null && fXInfo.m_FXRData.name != string.Empty && fXInfo.m_FXRData.path != string.Empty && !m_PoolGroup.HasPool(fXInfo.m_FXRData))
@@ -62,7 +61,7 @@ public class FXManager : MonoSingleton<FXManager>, IManager
 					// Pools start at m_MaxCount; RefreshDynamicPoolCap later lowers the cap to
 					// m_MinCount when quality is not HIGH.
 					IPool pool = m_PoolGroup.AddPool(fXInfo.m_FXRData, fXInfo.m_MaxCount, new DynamicCyclingPoolOption(typeof(DynamicCyclingPool), aAutoLoad: true, 25, new Vector3(3000f, 3000f, 3000f)));
-					m_CyclingPoolByFXInfo[fXInfo] = (pool as DynamicCyclingPool);
+					m_CyclingPoolByFXInfo[fXInfo] = pool as DynamicCyclingPool;
 				}
 			}
 		}
@@ -74,8 +73,8 @@ public class FXManager : MonoSingleton<FXManager>, IManager
 	{
 		// Subscribed only once the pools exist, so a quality change cannot touch pools before they
 		// are loaded; taken off first, as each InitManager comes back here.
-		MonoSingleton<PlayerProfile>.Instance.QualityChangedEvent -= new System.Action<bool>(PlayerProfile_OnQualityChangedEvent);
-		MonoSingleton<PlayerProfile>.Instance.QualityChangedEvent += new System.Action<bool>(PlayerProfile_OnQualityChangedEvent);
+		MonoSingleton<PlayerProfile>.Instance.QualityChangedEvent -= PlayerProfile_OnQualityChangedEvent;
+		MonoSingleton<PlayerProfile>.Instance.QualityChangedEvent += PlayerProfile_OnQualityChangedEvent;
 		// Helpers must be attached before anyone spawns, because PlayAtComponent calls helper
 		// without a null check.
 		AddFXHelper();
@@ -95,7 +94,7 @@ public class FXManager : MonoSingleton<FXManager>, IManager
 
 	private void AddFXHelper()
 	{
-		foreach (System.Collections.Generic.KeyValuePair<FXInfo, DynamicCyclingPool> item in m_CyclingPoolByFXInfo)
+		foreach (KeyValuePair<FXInfo, DynamicCyclingPool> item in m_CyclingPoolByFXInfo)
 		{
 			List<GameObject> allAvailableInstance = m_CyclingPoolByFXInfo[item.Key].GetAllAvailableInstance();
 			for (int i = 0; i < allAvailableInstance.Count; i++)
@@ -116,7 +115,7 @@ public class FXManager : MonoSingleton<FXManager>, IManager
 	private void RefreshDynamicPoolCap()
 	{
 		bool isHighQuality = MonoSingleton<PlayerProfile>.Instance.Quality == PlayerProfile.MobQuality.HIGH;
-		foreach (System.Collections.Generic.KeyValuePair<FXInfo, DynamicCyclingPool> item in m_CyclingPoolByFXInfo)
+		foreach (KeyValuePair<FXInfo, DynamicCyclingPool> item in m_CyclingPoolByFXInfo)
 		{
 			// Example: m_MaxCount 8, m_MinCount 3 gives a cap of 8 on HIGH and 3 otherwise.
 			m_CyclingPoolByFXInfo[item.Key].CurrentCap = isHighQuality ? item.Key.m_MaxCount : item.Key.m_MinCount;
@@ -127,7 +126,7 @@ public class FXManager : MonoSingleton<FXManager>, IManager
 	{
 		if (MonoSingleton<PlayerProfile>.IsInstantiated)
 		{
-			MonoSingleton<PlayerProfile>.Instance.QualityChangedEvent -= new System.Action<bool>(PlayerProfile_OnQualityChangedEvent);
+			MonoSingleton<PlayerProfile>.Instance.QualityChangedEvent -= PlayerProfile_OnQualityChangedEvent;
 		}
 		// Keys are copied first because PoolFx removes entries from the dictionary being walked.
 		mAllFXs.Keys.ToList().ForEach(delegate(GameObject x)
@@ -140,7 +139,7 @@ public class FXManager : MonoSingleton<FXManager>, IManager
 	{
 		if (MonoSingleton<PlayerProfile>.IsInstantiated)
 		{
-			MonoSingleton<PlayerProfile>.Instance.QualityChangedEvent -= new System.Action<bool>(PlayerProfile_OnQualityChangedEvent);
+			MonoSingleton<PlayerProfile>.Instance.QualityChangedEvent -= PlayerProfile_OnQualityChangedEvent;
 		}
 		CleanupBeforeSceneClosure();
 		this.OnManagerReadyEvent = null;
@@ -150,7 +149,7 @@ public class FXManager : MonoSingleton<FXManager>, IManager
 	public void PoolFx(GameObject aFX)
 	{
 		// Objects this manager did not spawn, or already returned, are ignored.
-		if (!(aFX == null) && mAllFXs.ContainsKey(aFX))
+		if (aFX != null && mAllFXs.ContainsKey(aFX))
 		{
 			FXData fXData = mAllFXs[aFX];
 			// Marks the record so holders of the old FXData can see the instance went back to the
@@ -158,8 +157,7 @@ public class FXManager : MonoSingleton<FXManager>, IManager
 			fXData.destroyed = true;
 			if (MonoSingleton<PoolManager>.IsInstantiated)
 			{
-				PoolGroup poolGroup = m_PoolGroup;
-				poolGroup.ReleaseInstance(aFX);
+				m_PoolGroup.ReleaseInstance(aFX);
 			}
 			mAllFXs.Remove(aFX);
 		}

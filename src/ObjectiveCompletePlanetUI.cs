@@ -82,8 +82,7 @@ public class ObjectiveCompletePlanetUI : UnityBehaviour
             m_TextLabel.text = LevelManager.Instance.ToPlanetNumber(aFaceLevel) + "-" + LevelManager.Instance.ToFaceNumber(aFaceLevel);
 
             string lPlanetIcon = LevelManager.Instance.GetPlanetIconByFaceLevel(aFaceLevel);
-            UISprite lCurSprite = null;
-            lCurSprite = m_Incomplete.GetComponent<UISprite>();
+            UISprite lCurSprite = m_Incomplete.GetComponent<UISprite>();
             lCurSprite.spriteName = lPlanetIcon;
             lCurSprite.SetDirty();
             lCurSprite = m_Next.GetComponent<UISprite>();

@@ -217,8 +217,6 @@ public class ObjectiveCompleteScreen : UIScreen
 		bool hasFocus = false;
 		bool isComplete = false;
 
-		int tempMegaBossFocusLevel = -1;
-
 		for (int i =0; i< m_PlanetList.Count; i++)
 		{
 			// The first five list entries are regular planets, marked complete or focused by their

@@ -183,7 +183,6 @@ public class OptionScreen : UIScreen
 
     private void SetLangFlag()
     {
-        string code = string.Empty;
         // Languages missing from the icon table keep whatever flag was shown before.
         if (LocData.CodesAndIcon.ContainsKey(PlayerProfile.Instance.Lang))
         {
@@ -321,8 +320,7 @@ public class OptionScreen : UIScreen
 
         mainScreenCoroutine.Value.GetComponent<MainScreen>().SetToBeOverlay(true);
 
-        MainLevelSelector mainLevelScreen = null;
-        mainLevelScreen = ScreenManager.Instance.GetScreen(ScreenEnumMapper.Value[EScreen.MainSelector]) as MainLevelSelector;
+        MainLevelSelector mainLevelScreen = ScreenManager.Instance.GetScreen(ScreenEnumMapper.Value[EScreen.MainSelector]) as MainLevelSelector;
         if (mainLevelScreen != null)
         {
             mainLevelScreen.SetMainScreen(mainScreenCoroutine.Value as MainScreen);
@@ -433,9 +431,7 @@ public class OptionScreen : UIScreen
 
     private void DoShowLeaderboard()
     {
-		string id = "Undefined";
-
-		id = NativeApiManager.Instance.m_LeaderboardConfig.m_TotalPlanetsAndroid;
+		string id = NativeApiManager.Instance.m_LeaderboardConfig.m_TotalPlanetsAndroid;
         
         GooglePlayGames.PlayGamesPlatform.Instance.ShowLeaderboardUI(id);
     }

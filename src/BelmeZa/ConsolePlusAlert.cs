@@ -69,9 +69,8 @@ namespace BelmeZa {
 
             Stream imageIcon = typeof(ConsolePlusAlert).GetAssembly().GetManifestResourceStream("BelmeZa.Console.Resources.error.png");
             using (BinaryReader reader = new BinaryReader(imageIcon)) {
-                Texture2D temp = new Texture2D(24, 24);
-                temp.LoadImage(reader.ReadBytes((int)imageIcon.Length));
-                mErrorIcon = temp;
+                mErrorIcon = new Texture2D(24, 24);
+                mErrorIcon.LoadImage(reader.ReadBytes((int)imageIcon.Length));
 
                 // Keeps the overlay and its queue alive across scene loads.
                 DontDestroyOnLoad(gameObject);

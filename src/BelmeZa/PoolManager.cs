@@ -96,8 +96,7 @@ namespace BelmeZa {
                 CreateNewPoolGroup(aPoolGroupName);
             }
 
-            PoolGroup poolGroup = m_PoolGroups[aPoolGroupName];
-            return poolGroup;
+            return m_PoolGroups[aPoolGroupName];
         }
 
         public bool HasPoolGroup(string aPoolGroupName) {
