@@ -177,7 +177,7 @@ public class FTUEPlanet1Face2Wave2 : FTUEBaseStep, FTUE
             int worldNumber = BelmeZa.MonoSingleton<WorldManager>.Instance.GetCurrentWorldFace().m_Id;
             // Integer division in blocks of 6: face levels 0–5 give 1, 6–11 give 2. The skip check
             // above already completed levels above 2, so only levels 0–2 on face id 2 get here.
-            int levelOnCurrentWorld = BelmeZa.MonoSingleton<EndlessDataCenter>.Instance.CurrentFaceLevel / 6 + 1;
+            int levelOnCurrentWorld = BelmeZa.MonoSingleton<EndlessDataCenter>.Instance.CurrentFaceLevel / LevelManager.FACES_PER_PLANET + 1;
 
             if (levelOnCurrentWorld == 1 &&
                 worldNumber == 2)

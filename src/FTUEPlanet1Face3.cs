@@ -84,7 +84,7 @@ using System;
         int currentplanetID = WorldManager.Instance.GetCurrentWorldFace().m_Id;
         // CurrentFaceLevel / 6 + 1 groups six levels per face: levels 0 to 5 give face 1, levels 6
         // to 11 give face 2.
-        int currentfaceID = EndlessDataCenter.Instance.CurrentFaceLevel / 6 + 1;
+        int currentfaceID = EndlessDataCenter.Instance.CurrentFaceLevel / LevelManager.FACES_PER_PLANET + 1;
         if((currentfaceID == 1) && (currentplanetID == 3))
         {
             this.Complete();

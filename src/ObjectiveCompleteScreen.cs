@@ -248,7 +248,7 @@ public class ObjectiveCompleteScreen : UIScreen
 
 		// The boss node gets focus on the sixth level of the zone (start + 5) once the boss is
 		// beaten or while grinding after a failed boss, but not during the mega boss wave.
-		hasFocus = zoneStartLevel+6-1 == m_FaceLevelCompleted && (MonoSingleton<SpawnManager>.Instance.BossBeaten || MonoSingleton<SpawnManager>.Instance.IsGrinding) && !MonoSingleton<SpawnManager>.Instance.IsInMegaBossWave;
+		hasFocus = zoneStartLevel+LevelManager.FACES_PER_PLANET-1 == m_FaceLevelCompleted && (MonoSingleton<SpawnManager>.Instance.BossBeaten || MonoSingleton<SpawnManager>.Instance.IsGrinding) && !MonoSingleton<SpawnManager>.Instance.IsInMegaBossWave;
 
 		if(hasFocus)
 		{
