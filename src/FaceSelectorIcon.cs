@@ -40,8 +40,8 @@ public abstract class FaceSelectorIcon : MonoBehaviour
 
 	private void TryPlayScaleTween()
 	{
-		bool flag = m_ScaleUpTween == null || !m_ScaleUpTween.IsPlaying();
-		if (flag && m_LoopTween)
+		bool isIdle = m_ScaleUpTween == null || !m_ScaleUpTween.IsPlaying();
+		if (isIdle && m_LoopTween)
 		{
 			KillTween();
 			m_ScaleUpTween = DOTween.Sequence();
