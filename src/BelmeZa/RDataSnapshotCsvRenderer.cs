@@ -21,11 +21,8 @@ namespace BelmeZa {
             aWriter.WriteLine("Total References on RDatas{0}{1:N0}", SEPARATOR, rDataSnapshotObj.RefCountTotal);
 
             if (rDataSnapshotObj.Flags.HasAllFlags(SnapshotFlags.RDataMemorySnapshot)) {
-                // Repeats the outer check, so the memory line is written whenever the outer block
-                // runs; the blank line then separates headers from the body.
-                if (rDataSnapshotObj.Flags.HasAllFlags(SnapshotFlags.RDataMemorySnapshot)) {
-                    aWriter.WriteLine("Total RData Memory{0}{1:N0}", SEPARATOR, rDataSnapshotObj.TotalRDataMemory ?? 0);
-                }
+                // The blank line separates headers from the body.
+                aWriter.WriteLine("Total RData Memory{0}{1:N0}", SEPARATOR, rDataSnapshotObj.TotalRDataMemory ?? 0);
                 aWriter.WriteLine();
             }
 
